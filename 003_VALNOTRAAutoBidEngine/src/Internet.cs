@@ -1,0 +1,41 @@
+using System.Net.Sockets;
+using VALNOTRA.Common;
+using System;
+using System.Net;
+
+namespace VALNOTRA.AutoBid.Engine
+{
+    class Internet
+    {
+        /// <summary>  
+        /// 测试网络状况  
+        /// </summary>  
+        internal static bool CheckLocal()
+        {
+            Socket socket = null;
+            try
+            {
+                IPEndPoint ipe = new IPEndPoint(Dns.GetHostEntry("www.baidu.com").AddressList[0], 80);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket.Connect(ipe);
+                if (socket.Connected)
+                    return true;
+                else
+                    return false;
+            }
+            catch (Exception ex)
+            {
+                LogHandlerService.DefaultLogger.WriteLog(ex);
+                return false;
+            }
+            finally
+            {
+                if (socket != null)
+                {
+                    socket.Close();
+                    socket = null;
+                }
+            }
+        }
+    }
+}
