@@ -161,15 +161,15 @@ namespace VALNOTRA.Ajax.Supplier
                 jsonObj.MtlCond.LevelCond.Add("userid", this.UserId);
                 jsonObj.Items = new Dictionary<string, string>();
                 jsonObj.Items.Add("wmatch", ajaxMatchType.ToString());
-                if (matchType == WordMatchType.PrecisionModelChanged)
+                if (matchType == WordMatchType.Precise)
                 {
                     jsonObj.Items.Add("wctrl", "3");
                 }
-                else if (matchType == WordMatchType.ExtensiveModelChanged)
+                else if (matchType == WordMatchType.ModifiedMatch)
                 {
                     jsonObj.Items.Add("wctrl", "0");
                 }
-                else if (matchType == WordMatchType.BroadModelChanged)
+                else if (matchType == WordMatchType.Recommend)
                 {
                     jsonObj.Items.Add("wctrl", "1");
                 }
@@ -371,23 +371,23 @@ namespace VALNOTRA.Ajax.Supplier
             switch (keyword.MatchType)
             {
                 case 15:
-                    keyword.MatchType = (int)WordMatchType.Precision;
+                    keyword.MatchType = (int)WordMatchType.ExactMatch;
                     break;
                 case 63:
-                    keyword.MatchType = (int)WordMatchType.Broad;
+                    keyword.MatchType = (int)WordMatchType.PlainMatch;
                     break;
                 case 31:
                     if (keyword.ExactPhrase == 3)
                     {
-                        keyword.MatchType = (int)WordMatchType.PrecisionModelChanged;
+                        keyword.MatchType = (int)WordMatchType.Precise;
                     }
                     else if (keyword.ExactPhrase == 0)
                     {
-                        keyword.MatchType = (int)WordMatchType.ExtensiveModelChanged;
+                        keyword.MatchType = (int)WordMatchType.ModifiedMatch;
                     }
                     else
                     {
-                        keyword.MatchType = (int)WordMatchType.BroadModelChanged;
+                        keyword.MatchType = (int)WordMatchType.Recommend;
                     }
                     break;
             }
@@ -398,8 +398,8 @@ namespace VALNOTRA.Ajax.Supplier
                 keyword.Bid = keyword.UnitBid;
             }
 
-            keyword.PcQualityScore = GetKeywordQualityScore(keyword.PcQualityScore);
-            keyword.MobileQualityScore = GetKeywordQualityScore(keyword.MobileQualityScore);
+            keyword.PcQScore = GetKeywordQualityScore(keyword.PcQScore);
+            keyword.MQScore = GetKeywordQualityScore(keyword.MQScore);
 
             //如果取不到关键词的默认到访地址，则取实际生效的用户自定义到访地址
             if (!string.IsNullOrEmpty(keyword.LinkUrlNew))
@@ -417,16 +417,16 @@ namespace VALNOTRA.Ajax.Supplier
             switch (matchType)
             {
                 //精确匹配
-                case WordMatchType.Precision:
+                case WordMatchType.ExactMatch:
                     return 15;
                 //广泛匹配
-                case WordMatchType.Broad:
+                case WordMatchType.PlainMatch:
                     return 63;
-                case WordMatchType.PrecisionModelChanged:
+                case WordMatchType.Precise:
                     return 31;
-                case WordMatchType.BroadModelChanged:
+                case WordMatchType.Recommend:
                     return 31;
-                case WordMatchType.ExtensiveModelChanged:
+                case WordMatchType.ModifiedMatch:
                     return 31;
                 default:
                     return -1;

@@ -247,7 +247,7 @@ namespace VALNOTRA.Ajax.Supplier
                         foreach (var item in keywordList)
                         {
                             keywordInfo.Add(item.KeywordId, new float[] { Convert.ToSingle(item.Bid), item.Status, Convert.ToSingle(item.PauseStatus),
-                            item.MatchType, item.PcQScore.HasValue ? item.PcQScore.Value : 0, item.ExactPhrase, item.MQScore});
+                            item.MatchType, item.PcQScore.HasValue ? item.PcQScore.Value : 0, item.ExactPhrase, item.MQScore.HasValue ? item.MQScore.Value : 0});
                         }
                         if (keywordIds.Count() > keywordList.Count)
                         {
@@ -336,15 +336,15 @@ namespace VALNOTRA.Ajax.Supplier
             DateTime now = DateTime.Now;
             switch (timeRange)
             {
-                case PerformanceTimeRange.Yesterday:
+                case PerformanceTimeRange.PreDay:
                     startTime = now.AddDays(-1).ToString("yyyy-MM-dd");
                     endTime = now.AddDays(-1).ToString("yyyy-MM-dd");
                     break;
-                case PerformanceTimeRange.LatestWeek:
+                case PerformanceTimeRange.Last7Day:
                     startTime = now.AddDays(-7).ToString("yyyy-MM-dd");
                     endTime = now.AddDays(-1).ToString("yyyy-MM-dd");
                     break;
-                case PerformanceTimeRange.LatestMonth:
+                case PerformanceTimeRange.LastMonth:
                     startTime = now.AddMonths(-1).ToString("yyyy-MM-dd");
                     endTime = now.AddDays(-1).ToString("yyyy-MM-dd");
                     break;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -14,7 +15,7 @@ namespace VALNOTRA.Ajax.Supplier
     {
         #region Const
         private const int TimeoutRetryTimes = 1;
-        protected const string AjaxRequestBaseUrl = "https://fengchao.baidu.com/nirvana/request.ajax";
+        protected readonly string AjaxRequestBaseUrl = ConfigurationManager.AppSettings["FengchaoRequestUrl"] ?? "https://fengchao.baidu.com/nirvana/request.ajax";
         #endregion
 
         #region Regex

@@ -137,11 +137,11 @@ namespace VALNOTRA.AutoBid.Engine
                     if (!Running) break;
 
                     var isRunning = false;
-                    var enumerator = BidKeyword.Where(c => c.BidData.Status == AutoBidKeywordStatus.Captured || c.BidData.Status == AutoBidKeywordStatus.Bided || c.BidData.Running).GetEnumerator();
+                    var enumerator = BidKeyword.Where(c => c.BidData.Status == AutoBidKeywordStatus.Waiting || c.BidData.Status == AutoBidKeywordStatus.Biding || c.BidData.Running).GetEnumerator();
                     while (enumerator.MoveNext())
                     {
-                        if (enumerator.Current.BidData.Status == AutoBidKeywordStatus.Captured
-                            || enumerator.Current.BidData.Status == AutoBidKeywordStatus.Bided
+                        if (enumerator.Current.BidData.Status == AutoBidKeywordStatus.Waiting
+                            || enumerator.Current.BidData.Status == AutoBidKeywordStatus.Biding
                             || enumerator.Current.BidData.Running)
                         {
                             isRunning = true;
@@ -193,8 +193,8 @@ namespace VALNOTRA.AutoBid.Engine
                                     for (int i = 0; i < pendingWord.Count; i++)
                                     {
                                         var w = pendingWord[i];
-                                        if (w.BidData.Status != AutoBidKeywordStatus.HighestPrice
-                                            && w.BidData.Status != AutoBidKeywordStatus.Canceled
+                                        if (w.BidData.Status != AutoBidKeywordStatus.Succeeded
+                                            && w.BidData.Status != AutoBidKeywordStatus.Failed
                                             && !w.BidData.Running)
                                         {
                                             if (w.BidData.RunTime <= DateTime.Now)
@@ -206,7 +206,7 @@ namespace VALNOTRA.AutoBid.Engine
                                                 break;
                                             }
                                         }
-                                        if (w.BidData.Status == AutoBidKeywordStatus.HighestPrice || w.BidData.Status == AutoBidKeywordStatus.Canceled)
+                                        if (w.BidData.Status == AutoBidKeywordStatus.Succeeded || w.BidData.Status == AutoBidKeywordStatus.Failed)
                                         {
                                             pendingWord.RemoveAt(i);
                                             break;
@@ -222,8 +222,8 @@ namespace VALNOTRA.AutoBid.Engine
                                     while (isRunning && keyword == null)
                                     {
                                         var w = enumerator.Current;
-                                        if (w.BidData.Status != AutoBidKeywordStatus.Canceled
-                                            && w.BidData.Status != AutoBidKeywordStatus.HighestPrice
+                                        if (w.BidData.Status != AutoBidKeywordStatus.Failed
+                                            && w.BidData.Status != AutoBidKeywordStatus.Succeeded
                                             && !w.BidData.Running)
                                         {
                                             if (w.BidData.RunTime == null)
@@ -316,8 +316,8 @@ namespace VALNOTRA.AutoBid.Engine
                 #region 账户预算不足
                 var lessOfAccountBalance = words.Where(c => (from x in planListStatus
                                                              where c.BidData.Running == false
-                                                                 && c.BidData.Status != AutoBidKeywordStatus.HighestPrice
-                                                                 && c.BidData.Status != AutoBidKeywordStatus.Canceled
+                                                                 && c.BidData.Status != AutoBidKeywordStatus.Succeeded
+                                                                 && c.BidData.Status != AutoBidKeywordStatus.Failed
                                                                  && x.Value == VALNOTRA.Common.PlanStatus.AccountBalanceIsInsufficient
                                                              select x).ToDictionary(property => property.Key,
                                                 property => property.Value).Keys.Contains(c.Keyword.PlanID));
@@ -330,8 +330,8 @@ namespace VALNOTRA.AutoBid.Engine
                             Thread.Sleep(0);
                         }
                         word.BidData.Running = false;
-                        word.BidData.Status = AutoBidKeywordStatus.Canceled;
-                        word.BidData.DetailInfoCode = DetailInfo.账户预算不足;
+                        word.BidData.Status = AutoBidKeywordStatus.Failed;
+                        word.BidData.DetailInfoCode = DetailInfo.AccountBudgetOut;
                         if (word.BidData.IsCPCWaiting)
                         {
                             UpdatePrice(word);
@@ -347,8 +347,8 @@ namespace VALNOTRA.AutoBid.Engine
                 #region 计划暂停
                 var planPauses = words.Where(c => (from x in planListStatus
                                                    where c.BidData.Running == false
-                                                       && c.BidData.Status != AutoBidKeywordStatus.HighestPrice
-                                                       && c.BidData.Status != AutoBidKeywordStatus.Canceled
+                                                       && c.BidData.Status != AutoBidKeywordStatus.Succeeded
+                                                       && c.BidData.Status != AutoBidKeywordStatus.Failed
                                                        && x.Value == VALNOTRA.Common.PlanStatus.Paused
                                                    select x).ToDictionary(property => property.Key,
                                       property => property.Value).Keys.Contains(c.Keyword.PlanID));
@@ -361,8 +361,8 @@ namespace VALNOTRA.AutoBid.Engine
                             Thread.Sleep(0);
                         }
                         word.BidData.Running = false;
-                        word.BidData.Status = AutoBidKeywordStatus.Canceled;
-                        word.BidData.DetailInfoCode = DetailInfo.计划暂停;
+                        word.BidData.Status = AutoBidKeywordStatus.Failed;
+                        word.BidData.DetailInfoCode = DetailInfo.PlanPaused;
                         if (word.BidData.IsCPCWaiting)
                         {
                             UpdatePrice(word);
@@ -377,8 +377,8 @@ namespace VALNOTRA.AutoBid.Engine
                 #region 计划暂停时段
                 var planTimePauses = words.Where(c => (from x in planListStatus
                                                        where c.BidData.Running == false
-                                                           && c.BidData.Status != AutoBidKeywordStatus.HighestPrice
-                                                           && c.BidData.Status != AutoBidKeywordStatus.Canceled
+                                                           && c.BidData.Status != AutoBidKeywordStatus.Succeeded
+                                                           && c.BidData.Status != AutoBidKeywordStatus.Failed
                                                            && x.Value == VALNOTRA.Common.PlanStatus.PlanTimePaused
                                                        select x).ToDictionary(property => property.Key,
                                          property => property.Value).Keys.Contains(c.Keyword.PlanID));
@@ -391,8 +391,8 @@ namespace VALNOTRA.AutoBid.Engine
                             Thread.Sleep(0);
                         }
                         word.BidData.Running = false;
-                        word.BidData.Status = AutoBidKeywordStatus.Canceled;
-                        word.BidData.DetailInfoCode = DetailInfo.计划暂停时段;
+                        word.BidData.Status = AutoBidKeywordStatus.Failed;
+                        word.BidData.DetailInfoCode = DetailInfo.PlanPaused;
                         if (word.BidData.IsCPCWaiting)
                         {
                             UpdatePrice(word);
@@ -407,8 +407,8 @@ namespace VALNOTRA.AutoBid.Engine
                 #region 计划预算不足
                 var planNotHaveEnoughBudgets = words.Where(c => (from x in planListStatus
                                                                  where c.BidData.Running == false
-                                                                     && c.BidData.Status != AutoBidKeywordStatus.HighestPrice
-                                                                     && c.BidData.Status != AutoBidKeywordStatus.Canceled
+                                                                     && c.BidData.Status != AutoBidKeywordStatus.Succeeded
+                                                                     && c.BidData.Status != AutoBidKeywordStatus.Failed
                                                                      && x.Value == VALNOTRA.Common.PlanStatus.PlanIsNotHaveEnoughBudgets
                                                                  select x).ToDictionary(property => property.Key,
                                                    property => property.Value).Keys.Contains(c.Keyword.PlanID));
@@ -421,8 +421,8 @@ namespace VALNOTRA.AutoBid.Engine
                             Thread.Sleep(0);
                         }
                         word.BidData.Running = false;
-                        word.BidData.Status = AutoBidKeywordStatus.Canceled;
-                        word.BidData.DetailInfoCode = DetailInfo.计划预算不足;
+                        word.BidData.Status = AutoBidKeywordStatus.Failed;
+                        word.BidData.DetailInfoCode = DetailInfo.PlanBudgetOut;
                         if (word.BidData.IsCPCWaiting)
                         {
                             UpdatePrice(word);
@@ -453,7 +453,7 @@ namespace VALNOTRA.AutoBid.Engine
                 PrintDebugLog(string.Format("【{0}】进爬虫{1}", "Good", word.Keyword.Name));
                 PrintDebugLog(string.Format("【{0}】进爬虫{1}", word.Keyword.Name, word.Keyword.ID));
                 word.BidData.Running = true;
-                word.BidData.Status = AutoBidKeywordStatus.Bided;
+                word.BidData.Status = AutoBidKeywordStatus.Biding;
                 if (this.WordCompleted != null)
                 {
                     this.WordCompleted(Task, word);
@@ -542,12 +542,12 @@ namespace VALNOTRA.AutoBid.Engine
                     autoBidUpload.Quit();
                 }
 
-                var words = BidKeyword.Where(w => w.BidData.Status != AutoBidKeywordStatus.HighestPrice
-                        && !(w.BidData.Status == AutoBidKeywordStatus.Canceled)).ToList();
+                var words = BidKeyword.Where(w => w.BidData.Status != AutoBidKeywordStatus.Succeeded
+                        && !(w.BidData.Status == AutoBidKeywordStatus.Failed)).ToList();
 
                 words.ForEach(word =>
                 {
-                    word.BidData.Status = AutoBidKeywordStatus.HighestPrice;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                     if (word.BidData.IsCPCWaiting)
                     {
                         UpdatePrice(word);
@@ -615,8 +615,8 @@ namespace VALNOTRA.AutoBid.Engine
             log.CreateDateTime = DateTime.Now;
             log.GroupPosition = word.BidData.GroupPosition;
             log.BeforeNextDomain = word.PcCompetitorDomain;
-            log.PcAdDistribution = Task.BidDevice == BidDevice.电脑 ? word.PcAdDistribution : new int[0];
-            log.MobiAdDistribution = Task.BidDevice == BidDevice.手机 ? word.PcAdDistribution : new int[0];
+            log.PcAdDistribution = Task.BidDevice == BidDevice.PC ? word.PcAdDistribution : new int[0];
+            log.MobiAdDistribution = Task.BidDevice == BidDevice.Mobile ? word.PcAdDistribution : new int[0];
 
             return log;
         }
@@ -627,7 +627,7 @@ namespace VALNOTRA.AutoBid.Engine
         /// <param name="word">竞价关键词</param>
         internal void UpdatePrice(AutoBidKeyword word)
         {
-            word.Keyword.Price = word.BidData.NewBid > 0 ? (Task.BidDevice == BidDevice.手机 ? (PriceConversion.MobileToPC(word.BidData.NewBid, word.Keyword.MPriceFactor)) : word.BidData.NewBid) : word.Keyword.Price;
+            word.Keyword.Price = word.BidData.NewBid > 0 ? (Task.BidDevice == BidDevice.Mobile ? (PriceConversion.MobileToPC(word.BidData.NewBid, word.Keyword.MPriceFactor)) : word.BidData.NewBid) : word.Keyword.Price;
             word.BidData.IsCPCWaiting = false;
         }
 
@@ -654,7 +654,7 @@ namespace VALNOTRA.AutoBid.Engine
             //2重新赋值排名、位置
             word.BidData.PositionType = word.BidData.OriginalPositionType;
             word.BidData.CurrentPosition = word.BidData.OriginalPosition;
-            if (Task.BidDevice == BidDevice.手机)
+            if (Task.BidDevice == BidDevice.Mobile)
             {
                 word.MoblieCurrentPosition = word.MoblieOriginalPosition;
                 word.MoblieCurrentPositionType = word.MoblieOriginalPositionType;

@@ -42,7 +42,7 @@ namespace VALNOTRA.AutoBid.Engine {
                             Thread.Sleep(0);
                             statistics = CrawlerService.GetInstance().CrawlerStateStatistics();
                         }
-                        if (word.BidData.ReviewStatus == ReviewStatus.UnReviewed) {
+                        if (word.BidData.ReviewStatus == ReviewStatus.WaitingReview) {
                             autoBid.PrintLog(string.Format("【{0}】[复查]开始调整...", word.Keyword.Name));
                         }
                         else {
@@ -57,7 +57,7 @@ namespace VALNOTRA.AutoBid.Engine {
                         var request = new BaiduCrawlerRequest() {
                             TaskId = autoBid.Task.Id,
                             AreaCode = CommonCenter.GetVALNOTRARegionById(autoBid.Task.RegionParentApiId, autoBid.Task.RegionChildAjaxId).AjaxId,
-                            DeviceType = autoBid.Task.BidDevice == BidDevice.Pc ? CrawlerComm.DeviceType.PC : CrawlerComm.DeviceType.Mobile,
+                            DeviceType = autoBid.Task.BidDevice == BidDevice.PC ? CrawlerComm.DeviceType.PC : CrawlerComm.DeviceType.Mobile,
                             Keyword = string.IsNullOrEmpty(word.ReplaceKeyword) ? word.Keyword.Name : word.ReplaceKeyword,
                             DomainList = autoBid.AccountData.IsSpecifiedDomains ? (autoBid.AccountData.UserSettingDomain ?? new string[] { }).ToList() : (autoBid.AccountData.AccountDomains ?? new string[0]).Union(autoBid.AccountData.UserSettingDomain ?? new string[0]).ToList(),
                             GroupDomainList = autoBid.Task.GroupDomain != null ? autoBid.Task.GroupDomain.ToList() : new List<string>(),
@@ -91,12 +91,12 @@ namespace VALNOTRA.AutoBid.Engine {
                 if (log != null) {
                     word.BidData.PositionType = log.PositionType;
                     word.BidData.CurrentPosition = log.CurrentPosition;
-                    word.BidData.DetailInfoCode = DetailInfo.HaveCrawler;
+                    word.BidData.DetailInfoCode = DetailInfo.Nomal;
                     word.BidData.DetailInfoMsg = "";
                     word.PcCompetitorDomain = log.BeforeNextDomain;
                     word.BidData.GroupPosition = log.GroupPosition;
 
-                    if (autoBid.Task.BidDevice == BidDevice.PcAndMobile) {
+                    if (autoBid.Task.BidDevice == BidDevice.Mobile) {
                         word.PcAdDistribution = log.MobiAdDistribution;
                         word.MoblieCurrentPosition = word.BidData.CurrentPosition;
                         word.MoblieCurrentPositionType = word.BidData.PositionType;
@@ -155,8 +155,8 @@ namespace VALNOTRA.AutoBid.Engine {
                 if (result.AdPositionItem.Value.Rank == 0) {
                     word.BidData.PositionType = -1;
                     word.BidData.CurrentPosition = PositionValue.NoShow;
-                    word.BidData.Status = AutoBidKeywordStatus.Completed;
-                    word.BidData.DetailInfoCode = DetailInfo.NullPage;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                    word.BidData.DetailInfoCode = DetailInfo.UnableExpected;
                     word.BidData.DetailInfoMsg = "Rank is null";
                     word.BidData.Running = false;
                     autoBid.PrintDebugLog($"【{word.Keyword.Name}】爬虫错误结束:item.AdPositionItem.Value.Rank==0；结束竞价");
@@ -168,8 +168,8 @@ namespace VALNOTRA.AutoBid.Engine {
                 if (AgainInvalidSearchHandle(autoBid, word)) {
                     return;
                 }
-                if (word.BidData.ReviewStatus == ReviewStatus.UnReviewed) {
-                    word.BidData.ReviewStatus = ReviewStatus.Reviewed;
+                if (word.BidData.ReviewStatus == ReviewStatus.WaitingReview) {
+                    word.BidData.ReviewStatus = ReviewStatus.Review;
                     if (word.BidData.CurrentPosition > word.BidData.MemoryDesiredPosition && word.BidData.CurrentPosition > 0 && word.BidData.CurrentPosition < 91) {
                         int memoryDesiredPosition = 0;
                         float price = autoBid.CeilingPriceOfNotDesiredPosition(out memoryDesiredPosition);
@@ -181,8 +181,8 @@ namespace VALNOTRA.AutoBid.Engine {
                         autoBid.PrintDebugLog(string.Format("【{0}】[复查]需要竞价", word.Keyword.Name));
                     }
                     else {
-                        word.BidData.Status = AutoBidKeywordStatus.NoNeedBid;
-                        word.BidData.DetailInfoCode = DetailInfo.HaveCrawler;
+                        word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                        word.BidData.DetailInfoCode = DetailInfo.Nomal;
                         word.BidData.DetailInfoMsg = string.Empty;
                         word.BidData.Running = false;
                         autoBid.PrintDebugLog(string.Format("【{0}】[复查]不需要竞价", word.Keyword.Name));
@@ -238,7 +238,7 @@ namespace VALNOTRA.AutoBid.Engine {
             switch (state.Error.ErrorCode) {
                 case "20001":
                     autoBid.NeedCheckNetwork = true;
-                    word.BidData.DetailInfoCode = DetailInfo.MissCrawler_Error;
+                    word.BidData.DetailInfoCode = DetailInfo.NetworkBroken;
                     word.BidData.RunTime = DateTime.Now.AddSeconds((CommonConfigManager.CommonConfig.PriceEffectTime));
                     autoBid.ReAutoBidIntoQueue(word);
                     autoBid.PrintDebugLog(string.Format("【{0}】断网恢复中:重新进入队列{1}", word.Keyword.Name, CrawlerErrorDefine.NetworkErr));
@@ -246,7 +246,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     break;
                 case "20006":
                     autoBid.NeedCheckNetwork = true;
-                    word.BidData.DetailInfoCode = DetailInfo.MissCrawler_Error;
+                    word.BidData.DetailInfoCode = DetailInfo.NetworkBroken;
                     word.BidData.RunTime = DateTime.Now.AddSeconds((CommonConfigManager.CommonConfig.PriceEffectTime));
                     autoBid.ReAutoBidIntoQueue(word);
                     autoBid.PrintDebugLog(string.Format("【{0}】:止访问:重新进入队列{1}", word.Keyword.Name, CrawlerErrorDefine.VifCodeErr));
@@ -255,7 +255,7 @@ namespace VALNOTRA.AutoBid.Engine {
                 case "20002":
                 case "40001":
                     autoBid.NeedCheckNetwork = true;
-                    word.BidData.DetailInfoCode = DetailInfo.Crawler_ReNew_Error;
+                    word.BidData.DetailInfoCode = DetailInfo.TimeOut;
                     word.BidData.RunTime = DateTime.Now.AddSeconds((CommonConfigManager.CommonConfig.PriceEffectTime));
                     autoBid.ReAutoBidIntoQueue(word);
                     autoBid.PrintDebugLog(string.Format("【{0}】访问超时:等待重新进入队列{1}", word.Keyword.Name, CrawlerErrorDefine.NetworkErr));
@@ -263,7 +263,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     break;
                 case "20004":
                     Thread.Sleep(2000);
-                    word.BidData.DetailInfoCode = DetailInfo.Crawler_ReNew;
+                    word.BidData.DetailInfoCode = DetailInfo.UnableAccessServer;
                     word.BidData.RunTime = DateTime.Now;
                     autoBid.ReAutoBidIntoQueue(word);
                     autoBid.PrintLog(string.Format("【{0}】进入队列", word.Keyword.Name));
@@ -271,7 +271,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     break;
                 case "20003":
                     //20003为Coocie无效；重新进队列
-                    word.BidData.DetailInfoCode = DetailInfo.Crawler_ReLogin;
+                    word.BidData.DetailInfoCode = DetailInfo.InvalidToken;
                     word.BidData.RunTime = DateTime.Now;
                     autoBid.ReAutoBidIntoQueue(word);
                     autoBid.PrintLog(string.Format("【{0}】进入队列", word.Keyword.Name));
@@ -279,8 +279,8 @@ namespace VALNOTRA.AutoBid.Engine {
                     break;
                 case "10003":
                     //10003为地域ID无效，结束竞价；
-                    word.BidData.Status = AutoBidKeywordStatus.Completed;
-                    word.BidData.DetailInfoCode = DetailInfo.AreaCodeIsNul;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                    word.BidData.DetailInfoCode = DetailInfo.InvalidArea;
                     word.BidData.DetailInfoMsg = "Invalid Area";
                     word.BidData.PositionType = -1;
                     word.BidData.logs.Add(autoBid.BuiledLog(word, 11));
@@ -289,8 +289,8 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.WordCompletedHandle(word);
                     break;
                 case "20005":
-                    word.BidData.Status = AutoBidKeywordStatus.Completed;
-                    word.BidData.DetailInfoCode = DetailInfo.NullPage;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                    word.BidData.DetailInfoCode = DetailInfo.UnableExpected;
                     word.BidData.DetailInfoMsg = "Unkown Error";
                     word.BidData.PositionType = -1;
                     word.BidData.logs.Add(autoBid.BuiledLog(word, 12));
@@ -299,8 +299,8 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.WordCompletedHandle(word);
                     break;
                 case "10002":
-                    word.BidData.Status = AutoBidKeywordStatus.Completed;
-                    word.BidData.DetailInfoCode = DetailInfo.NullPage;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                    word.BidData.DetailInfoCode = DetailInfo.UnableExpected;
                     word.BidData.DetailInfoMsg = "Invaild Argument";
                     word.BidData.PositionType = -1;
                     word.BidData.logs.Add(autoBid.BuiledLog(word, 12));
@@ -309,8 +309,8 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.WordCompletedHandle(word);
                     break;
                 case "10001":
-                    word.BidData.Status = AutoBidKeywordStatus.Completed;
-                    word.BidData.DetailInfoCode = DetailInfo.NullPage;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                    word.BidData.DetailInfoCode = DetailInfo.UnableExpected;
                     word.BidData.DetailInfoMsg = "Null or Empty";
                     word.BidData.PositionType = -1;
                     word.BidData.logs.Add(autoBid.BuiledLog(word, 12));
@@ -334,7 +334,7 @@ namespace VALNOTRA.AutoBid.Engine {
             word.BidData.OriginalPositionType = word.BidData.OriginalPositionType >= 0 ? word.BidData.OriginalPositionType : word.BidData.PositionType;
             word.BidData.OriginalPosition = word.BidData.OriginalPosition > 0 ? word.BidData.OriginalPosition : (word.BidData.PositionType == 3 ? word.BidData.CurrentPosition : word.BidData.CurrentPosition);
 
-            word.BidData.DetailInfoCode = DetailInfo.HaveCrawler;
+            word.BidData.DetailInfoCode = DetailInfo.Nomal;
             word.BidData.DetailInfoMsg = "";
             word.PcCompetitorDomain = new string[] { item.AdPositionItem.LastItem == null ? string.Empty : (item.AdPositionItem.LastItem.DisplayUrl), (item.AdPositionItem.NextItem == null ? string.Empty : item.AdPositionItem.NextItem.DisplayUrl) };
 
@@ -348,7 +348,7 @@ namespace VALNOTRA.AutoBid.Engine {
                 word.BidData.OriginalBeforeNextDomain = word.PcCompetitorDomain;
             }
 
-            if (autoBid.Task.BidDevice == BidDevice.PcAndMobile) {
+            if (autoBid.Task.BidDevice == BidDevice.Mobile) {
                 word.PcAdDistribution = new int[] { item.TopCount, item.RightCount };
 
                 word.MoblieCurrentPosition = word.BidData.CurrentPosition;
@@ -376,7 +376,7 @@ namespace VALNOTRA.AutoBid.Engine {
             word.BidData.PositionType = 0;
 
             word.BidData.CurrentPosition = PositionValue.NoShow;
-            word.BidData.DetailInfoCode = DetailInfo.NoShow;
+            word.BidData.DetailInfoCode = DetailInfo.NoImpression;
             word.BidData.DetailInfoMsg = "No Impression";
             word.PcCompetitorDomain = new string[] { string.Empty, string.Empty };
             if (word.BidData.OriginalBeforeNextDomain == null) {
@@ -386,7 +386,7 @@ namespace VALNOTRA.AutoBid.Engine {
             word.BidData.OriginalPositionType = word.BidData.OriginalPositionType >= 0 ? word.BidData.OriginalPositionType : word.BidData.PositionType;
             word.BidData.OriginalPosition = word.BidData.OriginalPosition > 0 ? word.BidData.OriginalPosition : word.BidData.CurrentPosition;
 
-            if (autoBid.Task.BidDevice == BidDevice.PcAndMobile) {
+            if (autoBid.Task.BidDevice == BidDevice.Mobile) {
                 word.MoblieCurrentPosition = word.BidData.CurrentPosition;
                 word.MoblieCurrentPositionType = word.BidData.PositionType;
 
@@ -428,13 +428,13 @@ namespace VALNOTRA.AutoBid.Engine {
         private static bool FirstInvalidSearchHandle(AutoBid autoBid, AutoBidKeyword word) {
             try {
                 if (word.Keyword.Status == WordStatus.InvalidNotMatched
-                    || (word.Keyword.Status == WordStatus.MobileInvalidSearch && autoBid.Task.BidDevice == BidDevice.PcAndMobile)
-                    || (word.Keyword.Status == WordStatus.InvalidSearch && autoBid.Task.BidDevice == BidDevice.Pc)) {
+                    || (word.Keyword.Status == WordStatus.MobileInvalidSearch && autoBid.Task.BidDevice == BidDevice.Mobile)
+                    || (word.Keyword.Status == WordStatus.InvalidSearch && autoBid.Task.BidDevice == BidDevice.PC)) {
                     //第一次搜索无效,不爬虫直接去竞价
                     if (word.BidData.logs.Count < 1) {
                         int msp;
                         var max = autoBid.CeilingPriceOfNotDesiredPosition(out msp);
-                        if (word.BidData.ReviewStatus == ReviewStatus.UnReviewed) {
+                        if (word.BidData.ReviewStatus == ReviewStatus.WaitingReview) {
                             autoBid.PrintLog(string.Format("【{0}】[复查]开始调整...", word.Keyword.Name));
                         }
                         else {
@@ -474,8 +474,8 @@ namespace VALNOTRA.AutoBid.Engine {
 
                         word.BidData.NewBid = word.BidData.MemoryMaxBid;
                         InvalidSearchHandle(autoBid, word);
-                        if (word.BidData.BidPric == word.BidData.MemoryMaxBid && word.BidData.Status == AutoBidKeywordStatus.Completed) {
-                            word.BidData.DetailInfoCode = DetailInfo.Hour_OverBid;
+                        if (word.BidData.BidPric == word.BidData.MemoryMaxBid && word.BidData.Status == AutoBidKeywordStatus.Succeeded) {
+                            word.BidData.DetailInfoCode = DetailInfo.OverTheLimited;
                         }
                         word.BidData.logs.Add(autoBid.BuiledLog(word, 8));
                         autoBid.PrintDebugLog($"【{word.Keyword.Name}】搜索无效:不爬虫、直接去竞价");
@@ -496,7 +496,7 @@ namespace VALNOTRA.AutoBid.Engine {
         private static void InvalidSearchHandle(AutoBid autoBid, AutoBidKeyword word) {
             word.BidData.PositionType = 0;
             word.BidData.CurrentPosition = PositionValue.NoShow;
-            word.BidData.DetailInfoCode = DetailInfo.SearchInvalid;
+            word.BidData.DetailInfoCode = DetailInfo.KeywordInvalidSearch;
             word.BidData.DetailInfoMsg = "搜索无效";
             word.PcCompetitorDomain = new string[] { string.Empty, string.Empty };
             if (word.BidData.OriginalBeforeNextDomain == null) {
@@ -506,7 +506,7 @@ namespace VALNOTRA.AutoBid.Engine {
             word.BidData.OriginalPositionType = word.BidData.OriginalPositionType >= 0 ? word.BidData.OriginalPositionType : word.BidData.PositionType;
             word.BidData.OriginalPosition = word.BidData.OriginalPosition > 0 ? word.BidData.OriginalPosition : word.BidData.CurrentPosition;
 
-            if (autoBid.Task.BidDevice == BidDevice.PcAndMobile) {
+            if (autoBid.Task.BidDevice == BidDevice.Mobile) {
                 word.MoblieCurrentPosition = word.BidData.CurrentPosition;
                 word.MoblieCurrentPositionType = word.BidData.PositionType;
                 word.MoblieOriginalPositionType = word.MoblieOriginalPositionType >= 0 ? word.MoblieOriginalPositionType : word.BidData.PositionType;
@@ -526,19 +526,19 @@ namespace VALNOTRA.AutoBid.Engine {
         /// <param name="word"></param>
         private static bool AgainInvalidSearchHandle(AutoBid autoBid, AutoBidKeyword word) {
             if (word.Keyword.Status == WordStatus.InvalidNotMatched
-                   || (word.Keyword.Status == WordStatus.MobileInvalidSearch && autoBid.Task.BidDevice == BidDevice.PcAndMobile)
-                   || (word.Keyword.Status == WordStatus.InvalidSearch && autoBid.Task.BidDevice == BidDevice.Pc)) {
+                   || (word.Keyword.Status == WordStatus.MobileInvalidSearch && autoBid.Task.BidDevice == BidDevice.Mobile)
+                   || (word.Keyword.Status == WordStatus.InvalidSearch && autoBid.Task.BidDevice == BidDevice.PC)) {
                 if (word.BidData.logs.Count >= 1 &&
                     word.BidData.CurrentPosition > 0 &&
                     word.BidData.CurrentPosition < 91
                     ) {
-                    word.BidData.Status = AutoBidKeywordStatus.NoNeedBid;
-                    word.BidData.DetailInfoCode = DetailInfo.SearchInvalid;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                    word.BidData.DetailInfoCode = DetailInfo.KeywordInvalidSearch;
                     word.BidData.DetailInfoMsg = "";
                     autoBid.BackOrginalPrice(word);
                     if (word.BidData.BidPric == word.BidData.MemoryMaxBid) {
-                        word.BidData.Status = AutoBidKeywordStatus.Completed;
-                        word.BidData.DetailInfoCode = DetailInfo.Hour_OverBid;
+                        word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                        word.BidData.DetailInfoCode = DetailInfo.OverTheLimited;
                     }
                     autoBid.PrintDebugLog($"【{word.Keyword.Name}】再一次搜索无效，有排名:结束竞价");
                     autoBid.PrintDebugLog($"【{word.Keyword.Name}】价格回滚：{word.BidData.NewBid}");

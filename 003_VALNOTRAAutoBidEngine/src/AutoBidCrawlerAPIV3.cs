@@ -100,7 +100,7 @@ namespace VALNOTRA.AutoBid.Engine
 
                 autoBid.PrintDebugLog(string.Format("【{0}】", word.Name) + word.BidData.BidPric);
 
-                CrawlerResultBase crawlerResult = GetCrawlerResult(item, fs, groupDomain, autoBid.AccountData.IsSpecifiedDomains ? Matchtype.micValue : Matchtype.part);
+                CrawlerResultBase crawlerResult = GetCrawlerResult(item, fs, groupDomain, autoBid.AccountData.IsSpecifiedDomains ? Matchtype.Accurate : Matchtype.Extensive);
 
                 if (crawlerResult == null || crawlerResult.AdPositionItem == null)
                 {
@@ -113,8 +113,8 @@ namespace VALNOTRA.AutoBid.Engine
                     {
                         word.BidData.PositionType = -1;
                         word.BidData.CurrentPosition = PositionValue.NoShow;
-                        word.BidData.Status = AutoBidKeywordStatus.Completed;
-                        word.BidData.DetailInfoCode = DetailInfo.RankIsNull;
+                        word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                        word.BidData.DetailInfoCode = DetailInfo.UnableExpected;
                         word.BidData.DetailInfoMsg = "Rank is null";
                         word.BidData.Running = false;
                         autoBid.PrintDebugLog(string.Format("【{0}】爬虫错误结束:item.AdPositionItem.Value.Rank==0；结束竞价", word.Keyword.Name));
@@ -129,10 +129,10 @@ namespace VALNOTRA.AutoBid.Engine
                     if (AgainInvalidSearchHandle(autoBid, word))
                         continue;
 
-                    if (word.BidData.ReviewStatus == ReviewStatus.Reviewing)
+                    if (word.BidData.ReviewStatus == ReviewStatus.WaitingReview)
                     {
                         //复查阶段，
-                        word.BidData.ReviewStatus = ReviewStatus.Reviewed;
+                        word.BidData.ReviewStatus = ReviewStatus.Review;
 
                         if (word.BidData.CurrentPosition > word.BidData.MemoryDesiredPosition && word.BidData.CurrentPosition > 0 && word.BidData.CurrentPosition < 91)
                         {
@@ -147,8 +147,8 @@ namespace VALNOTRA.AutoBid.Engine
                         }
                         else
                         {
-                            word.BidData.Status = AutoBidKeywordStatus.OK;
-                            word.BidData.DetailInfoCode = DetailInfo.NotNeedAdjust;
+                            word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                            word.BidData.DetailInfoCode = DetailInfo.Nomal;
                             word.BidData.DetailInfoMsg = string.Empty;
                             word.BidData.Running = false;
 
@@ -188,7 +188,7 @@ namespace VALNOTRA.AutoBid.Engine
         /// <param name="GroupDomainList"></param>
         /// <param name="macthType"></param>
         /// <returns></returns>
-        private static CrawlerResultBase GetCrawlerResult(ApiAdResult apiResult, List<string> DomainList, List<string> GroupDomainList, Matchtype macthType)
+        internal static CrawlerResultBase GetCrawlerResult(ApiAdResult apiResult, List<string> DomainList, List<string> GroupDomainList, Matchtype macthType)
         {
             CrawlerResultBase crawlerResult = new BaiduCrawlerResult();
             //添加所有项
@@ -251,7 +251,7 @@ namespace VALNOTRA.AutoBid.Engine
             })
             && DicSort.Keys.Contains(p.PostionType)).OrderBy(p => DicSort[p.PostionType]).ThenBy(p => p.Rank);
 
-            if (macthType == Matchtype.part)
+            if (macthType == Matchtype.Extensive)
             {
                 if (!orderedItems.Any())
                 {
@@ -375,7 +375,7 @@ namespace VALNOTRA.AutoBid.Engine
             word.BidData.CurrentPosition = PositionValue.NoShow;
 
             //展现的当前排名的位置排名都置为 0 , (更换成最新词库后的情况)
-            word.BidData.DetailInfoCode = DetailInfo.ThisKeyWordNoDisplay;
+            word.BidData.DetailInfoCode = DetailInfo.NoImpression;
             word.BidData.DetailInfoMsg = "No Impression";
 
             word.PcCompetitorDomain = new string[] { string.Empty, string.Empty, };
@@ -459,7 +459,7 @@ namespace VALNOTRA.AutoBid.Engine
             //原始排名 ,如果初始值是0，那么为当前值 word.BidData.CurrentPosition
             word.BidData.OriginalPosition = word.BidData.OriginalPosition > 0 ? word.BidData.OriginalPosition : word.BidData.PositionType == 3 ? word.BidData.CurrentPosition : word.BidData.CurrentPosition;
             //更新明细
-            word.BidData.DetailInfoCode = DetailInfo.NotNeedAdjust;
+            word.BidData.DetailInfoCode = DetailInfo.Nomal;
             word.BidData.DetailInfoMsg = "";
 
             word.PcCompetitorDomain = new string[] { item.AdPositionItem.LastItem == null ? string.Empty : item.AdPositionItem.LastItem.DisplayUrl, item.AdPositionItem.NextItem == null ? string.Empty : item.AdPositionItem.NextItem.DisplayUrl, };
@@ -507,18 +507,18 @@ namespace VALNOTRA.AutoBid.Engine
         /// <returns></returns>
         private static bool AgainInvalidSearchHandle(AutoBid autoBid, AutoBidKeyword word)
         {
-            if (word.Keyword.Status == WordStatus.IndexError || (word.Keyword.Status == WordStatus.PhoneIndexError && autoBid.Task.BidDevice == Autobid.Common.TaskModel.BidDevice.Mobile || word.Keyword.Status == WordStatus.PcIndexError && autoBid.Task.BidDevice == Autobid.Common.TaskModel.BidDevice.PC))
+            if (word.Keyword.Status == WordStatus.InvalidNotMatched || (word.Keyword.Status == WordStatus.MobileInvalidSearch && autoBid.Task.BidDevice == Autobid.Common.TaskModel.BidDevice.Mobile || word.Keyword.Status == WordStatus.InvalidSearch && autoBid.Task.BidDevice == Autobid.Common.TaskModel.BidDevice.PC))
             {
                 if (word.BidData.logs.Count >= 1 && word.BidData.CurrentPosition > 0 && word.BidData.CurrentPosition < 91)
                 {
-                    word.BidData.Status = AutoBidKeywordStatus.OK;
-                    word.BidData.DetailInfoCode = DetailInfo.ManuallyKeyWordInvalidityStop;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                    word.BidData.DetailInfoCode = DetailInfo.KeywordInvalidSearch;
                     word.BidData.DetailInfoMsg = "";
                     autoBid.BackOrginalPrice(word);//回滚价格
                     if (word.BidData.BidPric == word.BidData.MemoryMaxBid)
                     {
-                        word.BidData.Status = AutoBidKeywordStatus.Completed;
-                        word.BidData.DetailInfoCode = DetailInfo.ManuallyKeyWordInvalidityStop_UpToPriceLimit_;
+                        word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                        word.BidData.DetailInfoCode = DetailInfo.OverTheLimited;
                     }
                     autoBid.PrintDebugLog(string.Format("【{0}】再一次搜索无效，有排名:结束竞价", word.Keyword.Name));
                     autoBid.PrintDebugLog(string.Format("【{0}】价格回滚：{1}", word.Keyword.Name, word.BidData.NewBid));

@@ -100,7 +100,7 @@ namespace VALNOTRA.AutoBid.Engine
                         {
                             foreach (var item in words)
                             {
-                                item.BidData.Status = AutoBidKeywordStatus.None;
+                                item.BidData.Status = AutoBidKeywordStatus.Original;
                             }
                             return;
                         }
@@ -123,7 +123,7 @@ namespace VALNOTRA.AutoBid.Engine
                 autoBid.BidKeyword = words;
                 autoBid.AccountData = accountData;
                 autoBid.priceBest = new AutoBidPriceBest();
-                plan.TaskStatus = TaskStatus.Running;
+                plan.TaskStatus = TaskStatus.Bidding;
                 autoBid.Execute();
             }
         }

@@ -2,6 +2,7 @@ using System;
 using VALNOTRA.Autobid.Common.Common;
 using VALNOTRA.Autobid.Common.KeywordModel;
 using VALNOTRA.Autobid.Common.TaskModel;
+using VALNOTRA.Common;
 
 namespace VALNOTRA.AutoBid.Engine
 {
@@ -38,8 +39,8 @@ namespace VALNOTRA.AutoBid.Engine
             if (word.BidData.CurrentPosition > word.BidData.MemoryDesiredPosition
                 && autoBid.Task.StrategyOverlimitedPrice != StrategyOverlimitedPrice.Ignore)
             {
-                word.BidData.Status = AutoBidKeywordStatus.OverLimitPrice;
-                word.BidData.DetailInfoCode = DetailInfo.OverMaxPrice;
+                word.BidData.Status = AutoBidKeywordStatus.Failed;
+                word.BidData.DetailInfoCode = DetailInfo.OverTheLimited;
                 word.BidData.DetailInfoMsg = "超最高限价";
                 word.BidData.logs.Add(autoBid.BuiledLog(word,13));
 
@@ -47,7 +48,7 @@ namespace VALNOTRA.AutoBid.Engine
                     ? word.Keyword.Price.PCToMobile(word.Keyword.MPriceFactor)
                     : word.Keyword.Price) != word.PcOriginalPrice)
                 {
-                    if (autoBid.Task.StrategyOverlimitedPrice == StrategyOverlimitedPrice.BidMaxPrice)
+                    if (autoBid.Task.StrategyOverlimitedPrice == StrategyOverlimitedPrice.CeilingPrice)
                     {
                         word.BidData.NewBid = autoBid.Task.BidDevice == BidDevice.Mobile
                             ? word.BidData.MemoryMaxBid.PCToMobile(word.Keyword.MPriceFactor)
@@ -109,9 +110,9 @@ namespace VALNOTRA.AutoBid.Engine
         {
             if (word.BidData.CurrentPosition <= word.BidData.MemoryDesiredPosition)
             {
-                word.BidData.Status = AutoBidKeywordStatus.OverLimitPrice;
+                word.BidData.Status = AutoBidKeywordStatus.Failed;
                 word.BidData.Running = false;
-                word.BidData.DetailInfoCode = DetailInfo.OverMinPrice;
+                word.BidData.DetailInfoCode = DetailInfo.OverTheMinLimited;
                 word.BidData.DetailInfoMsg = "超最低限价";
                 word.BidData.NewBid = word.BidData.BidPric;
                 word.BidData.logs.Add(autoBid.BuiledLog(word,14));
@@ -131,7 +132,7 @@ namespace VALNOTRA.AutoBid.Engine
             }
             else
             {
-                if (word.BidData.ReviewStatus != ReviewStatus.None)
+                if (word.BidData.ReviewStatus != ReviewStatus.Nomal)
                 {
                      var p = word.BidData.MemoryMaxBid - word.BidData.MemoryMinBid;
                     var maxpow = CommonConfigManager.InternalConfig.BidReviewSpeed;

@@ -83,7 +83,7 @@ namespace VALNOTRA.AutoBid.Engine
                     if ((unit.Price >= unit.MaxBid && unit.Position > unit.TargetPosition) || (lastUnit.Price >= unit.MaxBid && lastUnit.Position > lastUnit.TargetPosition) || (unit.Price > unit.MaxBid))
                     {
                         inc.SuggestResult = Suggest.Fail;
-                        inc.Error = KeywordModel.DetailInfo.预算限制数据结束结束搜索;
+                        inc.Error = KeywordModel.DetailInfo.OverTheLimited;
                         //获取最后出价
                         inc.Price = HistoryBid2[unit.WordId].First().Price;
                         //获取最后排名
@@ -109,7 +109,7 @@ namespace VALNOTRA.AutoBid.Engine
                     if (FailCount[unit.WordId] >= 3)
                     {
                         inc.SuggestResult = Suggest.Fail;
-                        inc.Error = KeywordModel.DetailInfo.找到的最优出价无法准确匹配排名;
+                        inc.Error = KeywordModel.DetailInfo.KeywordPositionUnstable;
                         //获取最后出价
                         inc.Price = HistoryBid2[unit.WordId].First().Price;
                         //获取最后排名
@@ -143,7 +143,7 @@ namespace VALNOTRA.AutoBid.Engine
                 if (unit.Price == unit.MaxBid && unit.Position > unit.TargetPosition)
                 {
                     inc.SuggestResult = Suggest.Fail;
-                    inc.Error = KeywordModel.DetailInfo.预算限制数据结束结束搜索;
+                    inc.Error = KeywordModel.DetailInfo.OverTheLimited;
                     //获取最后出价
                     inc.Price = HistoryBid2[unit.WordId].First().Price;
                     //获取最后排名
@@ -210,7 +210,7 @@ namespace VALNOTRA.AutoBid.Engine
                 if (last.Price<=last.MinBid&&last.Position<=last.TargetPosition)
                 {
                     inc.SuggestResult = Suggest.Succeed;
-                    inc.Error = KeywordModel.DetailInfo.设置价格达到最小值;
+                    inc.Error = KeywordModel.DetailInfo.OverTheMinLimited;
                     inc.Price = last.Price;
                     //获取最后排名
                     inc.Position = HistoryBid2[unit.WordId].Last().Position;

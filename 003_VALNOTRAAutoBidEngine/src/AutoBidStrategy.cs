@@ -62,7 +62,7 @@ namespace VALNOTRA.AutoBid.Engine
 
                 if (AlreadyToDesiredPositionHandle(word, this.autoBid.Task)) //如果已达意向关键词
                 {
-                    word.BidData.Status = AutoBidKeywordStatus.Success;
+                    word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                     word.BidData.NewBid = word.BidData.BidPric;
                     word.BidData.Running = false;
                     tlog.Status = 33;
@@ -88,7 +88,7 @@ namespace VALNOTRA.AutoBid.Engine
                     {
                         // 返回到上一个成功竞价的价格
                         this.autoBid.BackOrginalPrice(word);
-                        word.BidData.Status = AutoBidKeywordStatus.Complete;
+                        word.BidData.Status = AutoBidKeywordStatus.Failed;
                         word.BidData.DetailInfoCode = DetailInfo.TheReverse;
                         word.BidData.DetailInfoMsg = "逆向词";
                         word.BidData.Running = false;
@@ -113,7 +113,7 @@ namespace VALNOTRA.AutoBid.Engine
                         AutoBidLog clog = bidlogs.Where(c => c.Price == word.BidData.NewBid).FirstOrDefault();
 
                         //如果重复出价时并且加价成功，就不再二分法计算。
-                        if (clog != null && (word.BidData.Status == AutoBidKeywordStatus.Error || word.BidData.Status == AutoBidKeywordStatus.Warning))
+                        if (clog != null && (word.BidData.Status == AutoBidKeywordStatus.Biding || word.BidData.Status == AutoBidKeywordStatus.Waiting))
                         {
                             this.autoBid.PrintDebugLog(string.Format("【{0}】NewPrice:{1}竞过价，重新计算价格", word.Keyword.Name, word.BidData.NewBid));
                             word.BidData.BidPric = word.BidData.NewBid;
@@ -127,13 +127,13 @@ namespace VALNOTRA.AutoBid.Engine
                 }
 
                 //出价成功和无消费 赋值排名类型
-                if (word.BidData.Status == AutoBidKeywordStatus.Complete || word.BidData.Status == AutoBidKeywordStatus.Success)
+                if (word.BidData.Status == AutoBidKeywordStatus.Failed || word.BidData.Status == AutoBidKeywordStatus.Succeeded)
                 {
                     //获取最新排名和排名类型、竞争域名
                     var yLog = word.BidData.logs.Where(l => l.CurrentPosition > 0 && Math.Abs(l.Price - word.BidData.NewBid) < 0.001).LastOrDefault();
                     if (yLog != null)
                     {
-                        if (this.autoBid.Task.BidDevice == BidDevice._mobile)
+                        if (this.autoBid.Task.BidDevice == BidDevice.Mobile)
                         {
                             word.MoblieCurrentPositionType = yLog.PositionType > 0 ? yLog.PositionType : 0;
                             word.MoblieCurrentPosition = yLog.CurrentPosition;
@@ -145,7 +145,7 @@ namespace VALNOTRA.AutoBid.Engine
 
                         }
                         word.PcCompetitorDomain = yLog.BeforeNextDomain;
-                        word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice._pc ? yLog.PcAdDistribution : yLog.MobiAdDistribution;
+                        word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice.PC ? yLog.PcAdDistribution : yLog.MobiAdDistribution;
                     }
 
                 }
@@ -158,9 +158,9 @@ namespace VALNOTRA.AutoBid.Engine
                 tlog.Status = (int)word.BidData.Status;
                 word.BidData.logs.Add(tlog);
 
-                if (word.Keyword.Price == (this.autoBid.Task.BidDevice == BidDevice._mobile ? PriceConversion.MobileToPC(word.BidData.NewBid, word.Keyword.MPriceFactor) : word.BidData.NewBid))
+                if (word.Keyword.Price == (this.autoBid.Task.BidDevice == BidDevice.Mobile ? PriceConversion.MobileToPC(word.BidData.NewBid, word.Keyword.MPriceFactor) : word.BidData.NewBid))
                 {
-                    if (word.BidData.Status == AutoBidKeywordStatus.Success || word.BidData.Status == AutoBidKeywordStatus.Complete) //结束
+                    if (word.BidData.Status == AutoBidKeywordStatus.Succeeded || word.BidData.Status == AutoBidKeywordStatus.Failed) //结束
                     {
                         if (this.autoBid.autoBidUpload.ExceptionWordHandle(word))
                         {
@@ -228,17 +228,17 @@ namespace VALNOTRA.AutoBid.Engine
             {
                 word.BidData.NewBid = Convert.ToSingle(bestResult.Price);
             }
-            else if (bestResult.SuggestResult == Suggest.TargetOverRun)//结束
+            else if (bestResult.SuggestResult == Suggest.Succeed)//结束
             {
                 word.BidData.NewBid = Convert.ToSingle(bestResult.Price);
-                word.BidData.Status = AutoBidKeywordStatus.Success;
+                word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                 word.BidData.CurrentPosition = bestResult.Position;
-                word.BidData.DetailInfoCode = DetailInfo.Success;
+                word.BidData.DetailInfoCode = DetailInfo.Nomal;
                 word.BidData.DetailInfoMsg = "";
 
-                if (bestResult.Error == DetailInfo.BeyondPrice && bestResult.Position != word.BidData.MemoryDesiredPosition)
+                if (bestResult.Error == DetailInfo.OverTheMinLimited && bestResult.Position != word.BidData.MemoryDesiredPosition)
                 {
-                    word.BidData.DetailInfoCode = DetailInfo.BeyondPrice;
+                    word.BidData.DetailInfoCode = DetailInfo.OverTheMinLimited;
                     word.BidData.DetailInfoMsg = "Very low prices";
                 }
                 else if (word.BidData.CurrentPosition == 1 || word.BidData.CurrentPosition == 11)
@@ -252,7 +252,7 @@ namespace VALNOTRA.AutoBid.Engine
 
                 if (optimal.ContainsKey(word.KeywordId))//获取最优排名
                 {
-                    word.BidData.DetailInfoCode = DetailInfo.TheOptimalPosition;
+                    word.BidData.DetailInfoCode = DetailInfo.SuggestRank;
                     word.BidData.DetailInfoMsg = "The optimal location";
                 }
                 this.autoBid.WordCompletedHandle(word);
@@ -271,15 +271,15 @@ namespace VALNOTRA.AutoBid.Engine
 
                 switch (bestResult.Error)
                 {
-                    case DetailInfo.ExceedPrice:
+                    case DetailInfo.OverTheLimited:
                         {
-                            if (autoBidTask.StrategyOverlimitedPrice == StrategyOverlimitedPrice.RankingOptimal && !exceedPrice)
+                            if (autoBidTask.StrategyOverlimitedPrice == StrategyOverlimitedPrice.OptimalRank && !exceedPrice)
                             {
                                 int currentPosition = word.BidData.CurrentPosition;
                                 if (currentPosition != int.MaxValue)
                                 {
 
-                                    word.BidData.DetailInfoCode = DetailInfo.TheOptimalPosition;
+                                    word.BidData.DetailInfoCode = DetailInfo.SuggestRank;
                                     word.BidData.NewBid = word.BidData.BidPric;
                                     word.BidData.OriginalDesiredPosition = word.BidData.MemoryDesiredPosition;
                                     if (autoBidTask.LeftDesiredPosition == 0 && autoBidTask.TopDesiredPosition == 0)
@@ -389,39 +389,39 @@ namespace VALNOTRA.AutoBid.Engine
                                         word.BidData.NewBid = optimalLog.Price;
                                         word.BidData.PositionType = optimalLog.PositionType > 0 ? optimalLog.PositionType : -1;
                                         word.BidData.CurrentPosition = optimalLog.CurrentPosition;
-                                        word.BidData.Status = AutoBidKeywordStatus.Success;
-                                        word.BidData.DetailInfoCode = DetailInfo.TheOptimalPosition;
+                                        word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                                        word.BidData.DetailInfoCode = DetailInfo.SuggestRank;
                                         word.BidData.DetailInfoMsg = "建议最优排名";
                                         word.PcCompetitorDomain = optimalLog.BeforeNextDomain;
-                                        word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice._pc ? optimalLog.PcAdDistribution : optimalLog.MobiAdDistribution;
+                                        word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice.PC ? optimalLog.PcAdDistribution : optimalLog.MobiAdDistribution;
                                         this.autoBid.WordCompletedHandle(word);
                                     }
                                     else
                                     {
                                         word.BidData.CurrentPosition = 99;
-                                        word.BidData.Status = AutoBidKeywordStatus.Complete;
+                                        word.BidData.Status = AutoBidKeywordStatus.Failed;
                                         word.BidData.NewBid = word.BidData.OriginalBid > word.BidData.MemoryMaxBid ? word.BidData.MemoryMaxBid : word.BidData.OriginalBid;
-                                        word.BidData.DetailInfoCode = DetailInfo.MemoryMaxBid;
+                                        word.BidData.DetailInfoCode = DetailInfo.NoImpression;
                                         word.BidData.DetailInfoMsg = "No Impression";
                                     }
                                 }
                                 else
                                 {
-                                    word.BidData.Status = AutoBidKeywordStatus.Complete;
+                                    word.BidData.Status = AutoBidKeywordStatus.Failed;
                                     word.BidData.NewBid = word.BidData.OriginalBid > word.BidData.MemoryMaxBid ? word.BidData.MemoryMaxBid : word.BidData.OriginalBid;
                                     word.BidData.CurrentPosition = 99;
-                                    word.BidData.DetailInfoCode = DetailInfo.MemoryMaxBid;
+                                    word.BidData.DetailInfoCode = DetailInfo.NoImpression;
                                     word.BidData.DetailInfoMsg = "No Impression";
                                 }
                                 return;
                             }
 
-                            if (autoBidTask.StrategyOverlimitedPrice == StrategyOverlimitedPrice.RankingOptimal && exceedPrice)
+                            if (autoBidTask.StrategyOverlimitedPrice == StrategyOverlimitedPrice.OptimalRank && exceedPrice)
                             {
                                 word.BidData.NewBid = word.BidData.OriginalBid > word.BidData.MemoryMaxBid ? word.BidData.MemoryMaxBid : word.BidData.OriginalBid;
                                 word.BidData.CurrentPosition = 99;
-                                word.BidData.Status = AutoBidKeywordStatus.Success;
-                                word.BidData.DetailInfoCode = DetailInfo.TheOptimalPosition;
+                                word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                                word.BidData.DetailInfoCode = DetailInfo.SuggestRank;
                                 word.BidData.DetailInfoMsg = "";
                                 this.autoBid.WordCompletedHandle(word);
                                 return;
@@ -429,14 +429,14 @@ namespace VALNOTRA.AutoBid.Engine
 
                             if (word.BidData.CurrentPosition != 99 && word.BidData.CurrentPosition <= word.BidData.MemoryDesiredPosition)
                             {
-                                word.BidData.Status = AutoBidKeywordStatus.Success;
-                                word.BidData.DetailInfoCode = DetailInfo.Success;
+                                word.BidData.Status = AutoBidKeywordStatus.Succeeded;
+                                word.BidData.DetailInfoCode = DetailInfo.Nomal;
                                 word.BidData.DetailInfoMsg = "";
                                 this.autoBid.WordCompletedHandle(word);
                                 return;
                             }
 
-                            if (autoBidTask.StrategyOverlimitedPrice == StrategyOverlimitedPrice.Deems)
+                            if (autoBidTask.StrategyOverlimitedPrice == StrategyOverlimitedPrice.CeilingPrice)
                             {
                                 word.BidData.NewBid = word.BidData.MemoryMaxBid;
                             }
@@ -450,7 +450,7 @@ namespace VALNOTRA.AutoBid.Engine
                                 word.BidData.PositionType = lp.PositionType;
                                 word.BidData.CurrentPosition = lp.CurrentPosition;
                                 word.PcCompetitorDomain = lp.BeforeNextDomain;
-                                word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice._pc ? lp.PcAdDistribution : lp.MobiAdDistribution;
+                                word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice.PC ? lp.PcAdDistribution : lp.MobiAdDistribution;
                             }
                             else
                             {
@@ -458,18 +458,18 @@ namespace VALNOTRA.AutoBid.Engine
                                 word.BidData.CurrentPosition = word.BidData.OriginalPosition;
                             }
 
-                            word.BidData.Status = AutoBidKeywordStatus.Complete;
-                            word.BidData.DetailInfoCode = word.BidData.CurrentPosition == 99 ? (word.BidData.DetailInfoCode == DetailInfo.ExceedDailyBudget ? DetailInfo.ExceedDailyBudget : DetailInfo.MemoryMaxBid) : DetailInfo.ExceedPrice;
+                            word.BidData.Status = AutoBidKeywordStatus.Failed;
+                            word.BidData.DetailInfoCode = word.BidData.CurrentPosition == 99 ? (word.BidData.DetailInfoCode == DetailInfo.PlanBudgetOut ? DetailInfo.PlanBudgetOut : DetailInfo.NoImpression) : DetailInfo.OverTheLimited;
                             word.BidData.DetailInfoMsg = "超限价";
                             this.autoBid.WordCompletedHandle(word);
                             return;
                         }
-                    case DetailInfo.StabilityUnrankOr_PoorCps:
+                    case DetailInfo.KeywordPositionUnstable:
                         {
-                            word.BidData.Status = AutoBidKeywordStatus.Complete;
+                            word.BidData.Status = AutoBidKeywordStatus.Failed;
                             word.BidData.CurrentPosition = word.BidData.OriginalPosition;
                             word.BidData.PositionType = word.BidData.OriginalPositionType;
-                            word.BidData.DetailInfoCode = DetailInfo.StabilityUnrankOr_PoorCps;
+                            word.BidData.DetailInfoCode = DetailInfo.KeywordPositionUnstable;
                             word.BidData.DetailInfoMsg = "排名不稳";
                             word.BidData.NewBid = word.BidData.OriginalBid > word.BidData.MemoryMaxBid ? word.BidData.MemoryMaxBid : word.BidData.OriginalBid;
                             this.autoBid.WordCompletedHandle(word);
@@ -503,7 +503,7 @@ namespace VALNOTRA.AutoBid.Engine
 
             switch (autoBidTask.StrategyReachedPosition) //意向排名
             {
-                case StrategyReachedPosition.EqualBangumi:
+                case StrategyReachedPosition.EqualSkip:
                     {
                         if (word.BidData.CurrentPosition == word.BidData.MemoryDesiredPosition)
                         {
@@ -511,7 +511,7 @@ namespace VALNOTRA.AutoBid.Engine
                         }
                         break;
                     }
-                case StrategyReachedPosition.LessBangumi:
+                case StrategyReachedPosition.GreaterSkip:
                     {
                         if (word.BidData.CurrentPosition < word.BidData.MemoryDesiredPosition)
                         {
@@ -519,7 +519,7 @@ namespace VALNOTRA.AutoBid.Engine
                         }
                         break;
                     }
-                case StrategyReachedPosition.GreaterEqualBangumi:
+                case StrategyReachedPosition.EqualGreaterSkip:
                     {
                         if (word.BidData.CurrentPosition <= word.BidData.MemoryDesiredPosition)
                         {
@@ -573,7 +573,7 @@ namespace VALNOTRA.AutoBid.Engine
 
             if (isReverse)
             {
-                word.BidData.Status = AutoBidKeywordStatus.Complete;
+                word.BidData.Status = AutoBidKeywordStatus.Failed;
                 word.BidData.DetailInfoCode = DetailInfo.TheReverse;
                 word.BidData.DetailInfoMsg = "逆向词";
                 this.autoBid.BackOrginalPrice(word);

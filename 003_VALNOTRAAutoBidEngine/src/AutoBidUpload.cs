@@ -166,7 +166,7 @@ namespace VALNOTRA.AutoBid.Engine
             if (!CommonConfigManager.CommonConfig.IsSkipAutoBidException) return;
             foreach (AutoBidKeyword word in threadWaitingWordList)
             {
-                if (word.BidData.Status== AutoBidKeywordStatus.NextUp || word.BidData.Status == AutoBidKeywordStatus.BidSuccess)
+                if (word.BidData.Status== AutoBidKeywordStatus.Failed || word.BidData.Status == AutoBidKeywordStatus.Succeeded)
                 {
                     ExceptionWordHandle(word);
                 }
@@ -193,7 +193,7 @@ namespace VALNOTRA.AutoBid.Engine
                     word.PcCurrentPosition = word.BidData.CurrentPosition;
                     word.PcCurrentPositionType = word.BidData.PositionType;
                     word.PcCompetitorDomain = preLog.BeforeNextDomain;
-                    word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice.Pc ? preLog.PcAdDistribution : preLog.MobiAdDistribution;
+                    word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice.PC ? preLog.PcAdDistribution : preLog.MobiAdDistribution;
                 }
                 word.BidData.logs.Add(this.autoBid.BuiledLog(word, 6));
                 return true;
@@ -215,7 +215,7 @@ namespace VALNOTRA.AutoBid.Engine
                 try
                 {
                     var words = keywords.ToDictionary(p => p.KeywordId, p =>
-                          Convert.ToSingle(Math.Round(Convert.ToDecimal(this.autoBid.Task.BidDevice == BidDevice.Mobi ? PriceConversion.MobileToPC(p.BidData.NewBid, p.Keyword.MPriceFactor) : p.BidData.NewBid), 2, MidpointRounding.AwayFromZero)));
+                          Convert.ToSingle(Math.Round(Convert.ToDecimal(this.autoBid.Task.BidDevice == BidDevice.Mobile ? PriceConversion.MobileToPC(p.BidData.NewBid, p.Keyword.MPriceFactor) : p.BidData.NewBid), 2, MidpointRounding.AwayFromZero)));
                     var uploadResult = this.autoBid.taskBll.UploadPrice(this.autoBid.AccountData, cookie.Cookie, words, out errorIdList);
                    
                     return uploadResult;
@@ -257,8 +257,8 @@ namespace VALNOTRA.AutoBid.Engine
                         //上传失败走完成驱动
                         if (errorIdList != null && errorIdList.Any() && errorIdList.Contains(word.KeywordId))
                         {
-                            word.BidData.Status = AutoBidKeywordStatus.NextUp;
-                            word.BidData.DetailInfoCode = DetailInfo.UploadFailure;
+                            word.BidData.Status = AutoBidKeywordStatus.Failed;
+                            word.BidData.DetailInfoCode = DetailInfo.UploadFailed;
                             word.BidData.Running = false;
                             word.BidData.logs.Add(this.autoBid.BuiledLog(word, 15));
                             this.autoBid.WordCompletedHandle(word);
@@ -266,10 +266,10 @@ namespace VALNOTRA.AutoBid.Engine
                         else
                         {
                             this.autoBid.PrintDebugLog("【" + word.Keyword.Name + "】" + "上传结束");
-                            if (word.BidData.Status == AutoBidKeywordStatus.NextUp || word.BidData.Status == AutoBidKeywordStatus.BidSuccess)
+                            if (word.BidData.Status == AutoBidKeywordStatus.Failed || word.BidData.Status == AutoBidKeywordStatus.Succeeded)
                             {
                             this.autoBid.UpdatePrice(word);
-                            if (word.BidData.ReviewStatus != ReviewStatus.None)
+                            if (word.BidData.ReviewStatus != ReviewStatus.Nomal)
                             {
                                 this.autoBid.PrintDebugLog("【" + word.Keyword.Name + "】" + "[复查]完成：结束竞价");
                             }
@@ -292,7 +292,7 @@ namespace VALNOTRA.AutoBid.Engine
                 catch (Exception e)
                 {
                     LogHandlerService.DefaultLogger.WriteLog(e);
-                    if (word.BidData.Status != AutoBidKeywordStatus.NextUp && word.BidData.Status != AutoBidKeywordStatus.BidSuccess)
+                    if (word.BidData.Status != AutoBidKeywordStatus.Failed && word.BidData.Status != AutoBidKeywordStatus.Succeeded)
                     {
                         IntoPendingHandle(word);
                     }
@@ -308,11 +308,11 @@ namespace VALNOTRA.AutoBid.Engine
         internal void ReviewIntoPendingHandle(AutoBidKeyword word)
         {
             //如果任务复查
-            if (this.autoBid.Task.IsReview && word.BidData.Status == AutoBidKeywordStatus.BidSuccess && word.BidData.ReviewStatus == ReviewStatus.None)//首轮竞价第一次完成时，需复查
+            if (this.autoBid.Task.IsReview && word.BidData.Status == AutoBidKeywordStatus.Succeeded && word.BidData.ReviewStatus == ReviewStatus.Nomal)//首轮竞价第一次完成时，需复查
             {
-                word.BidData.ReviewStatus = ReviewStatus.YinSecond;
+                word.BidData.ReviewStatus = ReviewStatus.WaitingReview;
                 word.BidData.Status = AutoBidKeywordStatus.Waiting;
-                word.BidData.DetailInfoCode = DetailInfo.Reveiwing;//标题：【复查】
+                word.BidData.DetailInfoCode = DetailInfo.WaitingReview;//标题：【复查】
                 //复查开始，备份首轮竞价数据，重置竞价log
                 word.BidData.lastLogs = word.BidData.logs;
                 word.BidData.logs = new List<AutoBidLog>();

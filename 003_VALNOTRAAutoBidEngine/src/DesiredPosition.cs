@@ -67,7 +67,7 @@ namespace VALNOTRA.AutoBid.Engine
 
         private static void GroupBidHandle(AutoBidKeyword word,AutoBid autoBid)
         {
-            if (autoBid.Task.GroupBidType == GroupBidType.固定首位)
+            if (autoBid.Task.GroupBidType == GroupBidType.Avoid)
             {
                 int pos;
                 if (autoBid.Task.LeftDesiredPosition != 0 || autoBid.Task.TopDesiredPosition != 0)
@@ -91,7 +91,7 @@ namespace VALNOTRA.AutoBid.Engine
                 }
                 word.BidData.MemoryDesiredPosition = pos;
             }
-            else if (autoBid.Task.GroupBidType == GroupBidType.始终首位)
+            else if (autoBid.Task.GroupBidType == GroupBidType.Follow)
             {
                 //始终首位：出价时从集团中找出最大位置
                 var pos = word.BidData.GroupPosition.Max();

@@ -2,6 +2,7 @@ using System.Net.Sockets;
 using VALNOTRA.Common;
 using System;
 using System.Net;
+using System.Configuration;
 
 namespace VALNOTRA.AutoBid.Engine
 {
@@ -15,8 +16,8 @@ namespace VALNOTRA.AutoBid.Engine
             Socket socket = null;
             try
             {
-                IPEndPoint ipe = new IPEndPoint(Dns.GetHostEntry("www.baidu.com").AddressList[0], 80);
-                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                IPEndPoint ipe = new IPEndPoint(Dns.GetHostEntry(ConfigurationManager.AppSettings["InternetCheckHost"] ?? "www.baidu.com").AddressList[0], int.Parse(ConfigurationManager.AppSettings["InternetCheckPort"] ?? "80"));
+                socket = new Socket(ipe.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 socket.Connect(ipe);
                 if (socket.Connected)
                     return true;

@@ -72,7 +72,7 @@ namespace VALNOTRA.MaterialDataAccess
 		/// Example: 3, 7, 9 gives "3,7,9". The sequence is enumerated more than once, so it must
 		/// yield the same items each time.
 		/// </summary>
-		public static string Concat<T>(IEnumerable<T> ids)
+		public static string Concat<T>(this IEnumerable<T> ids)
 		{
 			if (ids == null || !ids.Any<T>())
 			{

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using VALNOTRA.Autobid.Common;
 using VALNOTRA.Autobid.Common.VALNOTRAModelExtension;
-using VALNOTRA.Autobid.Common.Entity;
-using VALNOTRA.Autobid.Common.Entity.AutoBidModel;
-using VALNOTRA.Autobid.Common.Extension;
 using VALNOTRA.Autobid.Common.KeywordModel;
 using VALNOTRA.Autobid.Common.TaskModel;
 using VALNOTRA.Common;

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using VALNOTRA.Autobid.Common;
-using VALNOTRA.Autobid.Common.Entity;
-using VALNOTRA.Autobid.Common.Entity.AutoBidModel;
-using VALNOTRA.Autobid.Common.Extension;
 
 namespace VALNOTRA.MaterialDataAccess
 {

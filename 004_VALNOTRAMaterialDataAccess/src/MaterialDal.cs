@@ -192,11 +192,11 @@ namespace VALNOTRA.MaterialDataAccess
                     //拼接最终的查询语句
                     if (!string.IsNullOrEmpty(exactQueryString))
                     {
-                        sb.Append(string.Format("and ({0}  {1})", exactQueryString, likeQueryString));
+                        sb.Append(string.Format(" and ({0}  {1})", exactQueryString, likeQueryString));
                     }
                     else
                     {
-                        sb.Append(string.Format("and (1=2  {0})", likeQueryString));
+                        sb.Append(string.Format(" and (1=2  {0})", likeQueryString));
 
                     }
 
@@ -260,9 +260,9 @@ namespace VALNOTRA.MaterialDataAccess
 
 				//拼接最终的查询语句
 				if (!string.IsNullOrEmpty (exactQueryString)) {
-					sb.Append (string.Format ("and ({0}  {1})", exactQueryString, likeQueryString));
+					sb.Append (string.Format (" and ({0}  {1})", exactQueryString, likeQueryString));
 				} else {
-					sb.Append (string.Format ("and (1=2  {0})", likeQueryString));
+					sb.Append (string.Format (" and (1=2  {0})", likeQueryString));
 
 				}
 
@@ -383,12 +383,13 @@ namespace VALNOTRA.MaterialDataAccess
                 word.Name = reader["Keyword"].ToString();
                 word.ParentID = long.Parse(reader["UnitId"].ToString());
                 word.PlanID = long.Parse(reader["PlanId"].ToString());
+                word.Status = (WordStatus)int.Parse(reader["Status"].ToString());
                 word.MatchType = GetWordMatchType(int.Parse(reader["MatchType"].ToString()));
                 word.PcLinkUrl = reader["LinkUrl"].ToString();
                 word.PlanName = reader["PlanName"].ToString();
                 word.UnitName = reader["UnitName"].ToString();
                 word.PcQScore = !string.IsNullOrEmpty(reader["PcQScore"].ToString()) ? int.Parse(reader["PcQScore"].ToString()) : 0;
-                word.MQScore = int.Parse(reader["MQScore"].ToString());
+                word.MQScore = !string.IsNullOrEmpty(reader["MQScore"].ToString()) ? int.Parse(reader["MQScore"].ToString()) : 0;
                 word.Price = float.Parse(reader["Price"].ToString());
                 word.Impressions = int.Parse(reader["Show"].ToString());
                 word.Clicks = int.Parse(reader["Click"].ToString());

@@ -7,7 +7,6 @@ using Dapper;
 using VALNOTRA.Autobid.Common;
 using VALNOTRA.Ajax.Supplier;
 using VALNOTRA.Common;
-using VALNOTRA.Common.Console;
 using System.Data.SQLite;
 using VALNOTRA.Ajax.Supplier.AjaxModel;
 
@@ -134,7 +133,7 @@ namespace VALNOTRA.MaterialDataAccess
                                              new SQLiteParameter("@Name",DbType.String){Value=logInfo.Name},
                                              new SQLiteParameter("@Pause",DbType.Int32){Value=logInfo.PauseStatus},
                                              new SQLiteParameter("@Status",DbType.Int32){Value=logInfo.Status},
-                                             new SQLiteParameter("@PlanId",DbType.Int32) { Value=planID},
+                                             new SQLiteParameter("@PlanId",DbType.Int64) { Value=planID},
                                              new SQLiteParameter("@UnitPrice",DbType.Decimal){ Value=logInfo.Bid}
                                              
                                          };

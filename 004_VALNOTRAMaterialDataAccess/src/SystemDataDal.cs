@@ -5,6 +5,7 @@ using System.Data.SQLite;
 using System.Linq;
 using VALNOTRA.Autobid.Common;
 using VALNOTRA.Common;
+using ConfigModel = VALNOTRA.Autobid.Common.ConfigModel;
 
 namespace VALNOTRA.MaterialDataAccess
 {
@@ -37,6 +38,7 @@ namespace VALNOTRA.MaterialDataAccess
                 account.AccountCost = double.Parse(!string.IsNullOrEmpty(reader["TotalCost"].ToString()) ? reader["TotalCost"].ToString() : "0");
                 accounts.Add(account);
             }
+            reader.Close();
             return accounts;
         }
 
@@ -165,7 +167,7 @@ namespace VALNOTRA.MaterialDataAccess
                     {
                         case ConfigType.CommonConfig:
                             return XmlSerializerHelper.Deserialize(typeof(ConfigModel.CommonConfig), obj.ToString());
-                        case ConfigType.PowerOffConfig:
+                        case ConfigType.TimerPowerOffConfig:
                             return XmlSerializerHelper.Deserialize(typeof(ConfigModel.PowerOffConfig), obj.ToString());
                         default:
                             return null;

@@ -8,8 +8,8 @@ using System.Text.RegularExpressions;
 using VALNOTRA.Autobid.Common;
 using VALNOTRA.Autobid.Common.KeywordModel;
 using VALNOTRA.Autobid.Common.TaskModel;
+using VALNOTRA.Common;
 using VALNOTRA.MaterialDataAccess;
-using VALNOTRA.Autobid.Common.TaskControl.IO;
 using System.Runtime.ConstrainedExecution;
 
 namespace VALNOTRA.MaterialDataAccess
@@ -252,8 +252,8 @@ namespace VALNOTRA.MaterialDataAccess
                                          new SQLiteParameter("@KeywordId",DbType.Int64){Value=keyword.Keyword.ID},
                                          new SQLiteParameter("@ReplaceKeyword",DbType.String){Value=keyword.ReplaceKeyword},
                                          new SQLiteParameter("@CurrentBid",DbType.Decimal){Value=keyword.Keyword.Price},
-                                         new SQLiteParameter("@OriginalBid",DbType.Decimal){Value=keyword.BidData.OriginalBid},
-                                         new SQLiteParameter("@PcPositionType",DbType.Int32){Value=keyword.PcOriginalPositionType},
+                                         new SQLiteParameter("@OriginalBid",DbType.Decimal){Value=keyword.PcOriginalPrice},
+                                         new SQLiteParameter("@PcPositionType",DbType.Int32){Value=keyword.PcCurrentPositionType},
                                          new SQLiteParameter("@PcOriginalPositionType",DbType.Int32){Value=keyword.PcOriginalPositionType},
                                          new SQLiteParameter("@PcCurrentPosition",DbType.Int32){Value=keyword.PcCurrentPosition},
                                          new SQLiteParameter("@PcOriginalPosition",DbType.Int32){Value=keyword.PcOriginalPosition},
@@ -452,7 +452,7 @@ namespace VALNOTRA.MaterialDataAccess
                     "update tblKeyword set PcPositionType=@PcPositionType ,PcCurrentPosition=@PcCurrentPosition ,PcCompetitorDomain=@PcCompetitorDomain ,PcAdDistribution=@PcAdDistribution ,OriginalBid=@OriginalBid ,Status=@Status,PcCompetitorDomain=@PcCompetitorDomain,PcAdDistribution=@PcAdDistribution where KeywordId=@KeywordId ;     ";
                 string strMobileSql =
                     "update tblKeyword set MobliePositionType =@MobliePositionType  ,MoblieCurrentPosition =@MoblieCurrentPosition  ,MobileCompetitorDomain =@MobileCompetitorDomain  ,MobiAdDistribution =@MobiAdDistribution  where KeywordId=@KeywordId ;     ";
-                if (deviceType == BidDevice.PcDevice)
+                if (deviceType == BidDevice.PC)
                 {
                     foreach (CurrentPositionInfo position in positions)
                     {
@@ -467,8 +467,6 @@ namespace VALNOTRA.MaterialDataAccess
                                           new SQLiteParameter("@KeywordId",DbType.Int64){Value=position.KeywordId},
                                           new SQLiteParameter("@OriginalBid",DbType.Decimal){Value=position.PcOriginalPrice},
                                           new SQLiteParameter("@Status",DbType.Int32){Value=position.Status.GetHashCode()},
-                                           new SQLiteParameter("@PcCompetitorDomain",DbType.String){Value=string.Join(",",position.PcCompetitorDomain??new string[]{})},
-                                          new SQLiteParameter("@PcAdDistribution",DbType.String){Value=position.PcAdDistribution==null?"":string.Join(",",position.PcAdDistribution.Select(p=>p.ToString()).ToArray())} 
                                       };
                         sql.Sql = strPcSql;
                         sql.Parameters = paras;

@@ -58,7 +58,7 @@ namespace VALNOTRA.Autobid.Common.TaskModel
 
                 switch (Task.TaskStatus)
                 {
-                    case TaskModel.TaskStatus.Stopped:
+                    case TaskModel.TaskStatus.Original:
                         {
                             if (Task.IsAutoBidScheduleEnabled)
                             {

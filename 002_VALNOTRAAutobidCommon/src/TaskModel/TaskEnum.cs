@@ -45,6 +45,7 @@ namespace VALNOTRA.Autobid.Common.TaskModel
     {
         Rollback = 0,
         CeilingPrice = 1,
+        Ignore = 2,
         OptimalRank = 3,
         DoubleOptimal = 4
     }

@@ -1,0 +1,8 @@
+namespace VALNOTRA.Ajax.Supplier.AjaxComm
+{
+    public enum TreeNodeLevel
+    {
+        Account,
+        Plan
+    }
+}

@@ -1,0 +1,11 @@
+namespace VALNOTRA.CrawlerComm
+{
+    /// <summary>
+    /// 爬取的搜索结果页设备
+    /// </summary>
+    public enum DeviceType
+    {
+        PC,
+        Mobile
+    }
+}
