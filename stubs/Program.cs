@@ -539,14 +539,14 @@ namespace BaiduStandIn
         }
 
         /// <summary>
-        /// An area matches an empty region, an Ajax region code in it, or an API code whose province (code / 1000)
-        /// or city (code % 1000) Ajax code is in it.
+        /// Area 0 (no region) matches every plan; another area matches an empty region, an Ajax region code in it,
+        /// or an API code whose province (code / 1000) or city (code % 1000) Ajax code is in it.
         /// </summary>
         static bool InRegion(string region, string area)
         {
             var codes = (region ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).ToList();
             long code;
-            if (codes.Count == 0 || string.IsNullOrEmpty(area) || codes.Contains(area))
+            if (codes.Count == 0 || string.IsNullOrEmpty(area) || area == "0" || codes.Contains(area))
             {
                 return true;
             }
@@ -554,14 +554,14 @@ namespace BaiduStandIn
         }
 
         /// <summary>
-        /// Where each ad of the order stands: on PC the first 4 in the main column (position 1, 左) and up to 8 more
-        /// on the right (3, 右); on mobile the first 3 on top (2, 顶) and up to 3 more at the bottom (3). The rest are not shown.
+        /// Where each ad of the order stands: on PC the first 5 in the main column (position 1, 左) and up to 8 more
+        /// on the right (3, 右), the rest not shown; on mobile the first 3 on top (2, 顶) and the others at the bottom (3).
         /// Each is { domain, position, rank within its position }.
         /// </summary>
         static List<JObject> Layout(List<Ad> ads, bool mobile)
         {
-            int first = mobile ? 3 : 4;
-            int second = mobile ? 3 : 8;
+            int first = mobile ? 3 : 5;
+            int second = mobile ? int.MaxValue - first : 8;
             var shown = new List<JObject>();
             for (int i = 0; i < ads.Count && i < first + second; i++)
             {
@@ -584,7 +584,7 @@ namespace BaiduStandIn
                 Reply(response, 400, "text/plain", "wd, area and device (pc|mobile) are required");
                 return;
             }
-            if (!long.TryParse(area, out code) || code <= 0)
+            if (!long.TryParse(area, out code) || code < 0)
             {
                 Reply(response, 404, "text/plain", "unknown area");
                 return;
