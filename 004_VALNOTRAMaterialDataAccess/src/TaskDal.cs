@@ -467,6 +467,8 @@ namespace VALNOTRA.MaterialDataAccess
                                           new SQLiteParameter("@KeywordId",DbType.Int64){Value=position.KeywordId},
                                           new SQLiteParameter("@OriginalBid",DbType.Decimal){Value=position.PcOriginalPrice},
                                           new SQLiteParameter("@Status",DbType.Int32){Value=position.Status.GetHashCode()},
+                                           new SQLiteParameter("@PcCompetitorDomain",DbType.String){Value=string.Join(",",position.PcCompetitorDomain??new string[]{})},
+                                          new SQLiteParameter("@PcAdDistribution",DbType.String){Value=position.PcAdDistribution==null?"":string.Join(",",position.PcAdDistribution.Select(p=>p.ToString()).ToArray())} 
                                       };
                         sql.Sql = strPcSql;
                         sql.Parameters = paras;
