@@ -52,7 +52,7 @@ namespace VALNOTRA.AutoBid.Engine
                 }
             }
             #endregion
-            return SearchBestPrice(unit);
+            lock (HistoryBid2Lock) return SearchBestPrice(unit);
 
         }
         /// <summary>

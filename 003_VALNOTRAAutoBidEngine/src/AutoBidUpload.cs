@@ -50,7 +50,7 @@ namespace VALNOTRA.AutoBid.Engine
         /// </summary>
         private void ThreadMethod(object n)
         {
-            while (true)
+            while (this.upload != null)
             {
                 try
                 {
@@ -370,12 +370,8 @@ namespace VALNOTRA.AutoBid.Engine
             {
                 try
                 {
-                    this.upload.Abort();
+                    //上传线程做完手上的上传后自行退出，中途终止会丢掉上传并卡住连接
                     this.upload = null;
-                    if (uploadThreads.Count > 0)
-                    {
-                        this.uploadThreads.ForEach(t => t.Abort());
-                    }
                 }
                 catch (Exception e)
                 {

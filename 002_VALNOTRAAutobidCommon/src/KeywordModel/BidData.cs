@@ -16,6 +16,7 @@ namespace VALNOTRA.Autobid.Common.KeywordModel
             OriginalPositionType = -1;
             NendSecondComputeLastPric = -1;
             IsFirst = true;
+            DetailInfoCode = DetailInfo.Nomal;
             logs = new List<AutoBidLog>();
             lastLogs = new List<AutoBidLog>();
             GroupPosition = new List<int>();
