@@ -19,8 +19,8 @@ namespace VALNOTRA.Ajax.Supplier
         #endregion
 
         #region Regex
-        protected static readonly Regex RegexToken = new Regex("__cas__st__3=(?<value>[\\w]*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-        protected static readonly Regex RegexUserId = new Regex("__cas__id__3=(?<value>[\\w]*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        protected internal static readonly Regex RegexToken = new Regex("__cas__st__3=(?<value>[\\w]*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        protected internal static readonly Regex RegexUserId = new Regex("__cas__id__3=(?<value>[\\w]*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         #endregion
 
         #region Private Members

@@ -15,8 +15,6 @@ namespace VALNOTRA.Autobid.Common.Cookie
     /// </summary>
     public class BaiduAccountCookie
     {
-        private static readonly Regex RegexToken = new Regex("__cas__st__3=(?<value>[\\w]*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-        private static readonly Regex RegexUserId = new Regex("__cas__id__3=(?<value>[\\w]*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         public BaiduAccountCookie(VALNOTRAAccountData account)
         {
@@ -122,8 +120,8 @@ namespace VALNOTRA.Autobid.Common.Cookie
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
                     string setCookie = response.Headers["Set-Cookie"] ?? string.Empty;
-                    Match token = RegexToken.Match(setCookie);
-                    Match userId = RegexUserId.Match(setCookie);
+                    Match token = AjaxSupplierBase.RegexToken.Match(setCookie);
+                    Match userId = AjaxSupplierBase.RegexUserId.Match(setCookie);
                     if (token.Success && userId.Success)
                     {
                         message = string.Empty;
