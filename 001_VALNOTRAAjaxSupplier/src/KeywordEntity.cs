@@ -7,9 +7,6 @@ namespace VALNOTRA.Ajax.Supplier
         [JsonProperty("winfoid")]
         public long KeywordId { get; set; }
 
-        [JsonProperty("wordid")]
-        public long WordId { get; set; }
-
         [JsonProperty("showword")]
         public string KeywordName { get; set; }
 
@@ -33,9 +30,6 @@ namespace VALNOTRA.Ajax.Supplier
         /// </summary>
         [JsonProperty("pausestat")]
         public int PauseStatus { get; set; }
-
-        [JsonProperty("activestat")]
-        public int? ActiveStatus { get; set; }
 
         /// <summary>
         /// 出价
@@ -72,15 +66,6 @@ namespace VALNOTRA.Ajax.Supplier
         /// </summary>
         [JsonProperty("mqscore")]
         public int? MQScore { get; set; }
-
-        [JsonProperty("pcshowq")]
-        public int? PcShowQ { get; set; }
-
-        [JsonProperty("mshowq")]
-        public int? MobileShowQ { get; set; }
-
-        [JsonProperty("showqstat")]
-        public int? ShowQStatus { get; set; }
 
         /// <summary>
         /// 到访地址

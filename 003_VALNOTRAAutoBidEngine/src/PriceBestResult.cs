@@ -12,7 +12,7 @@ namespace VALNOTRA.AutoBid.Engine {
         public decimal Price;
 
         /// <summary>
-        /// 出价真实排名
+        /// 目标排名
         /// </summary>
         public int Position;
 
@@ -37,7 +37,7 @@ namespace VALNOTRA.AutoBid.Engine {
         public decimal MinBid;
 
         /// <summary>
-        /// 目标排名
+        /// 出价真实排名
         /// </summary>
         public int TargetPosition;
 

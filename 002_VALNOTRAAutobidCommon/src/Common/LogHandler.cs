@@ -24,14 +24,6 @@ namespace VALNOTRA.Common
         }
 
         /// <summary>
-        /// 日志名称
-        /// </summary>
-        public string Name
-        {
-            get { return _name; }
-        }
-
-        /// <summary>
         /// 记录异常
         /// </summary>
         /// <param name="ex"></param>

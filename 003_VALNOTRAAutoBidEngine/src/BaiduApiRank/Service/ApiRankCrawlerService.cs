@@ -1,6 +1,3 @@
-// 排名API客户端：POST JSON {"userid","device":"pc"|"mobile","region","keywords":[...]} 到设置 BaiduApiRankUrl，
-// 解析回答 {"quota":剩余配额,"results":[{"keyword","ads":[{"domain","position","rank","deeplink"}]}],"error"}。
-// 协议见 /tmp/team/PROTOCOL.md "Rank API"。
 using System;
 using System.Configuration;
 using System.Linq;
@@ -14,7 +11,9 @@ using VALNOTRA.CrawlerComm;
 namespace VALNOTRA.BaiduApiRank.Service
 {
     /// <summary>
-    /// 通过排名API异步查询关键词排名
+    /// 通过排名API异步查询关键词排名：POST JSON {"userid","device":"pc"|"mobile","region","keywords":[...]} 到设置 BaiduApiRankUrl，
+    /// 解析回答 {"quota":剩余配额,"results":[{"keyword","ads":[{"domain","position","rank","deeplink"}]}],"error"}。
+    /// stubs/Program.cs 按此协议应答。
     /// </summary>
     public static class ApiRankCrawlerService
     {

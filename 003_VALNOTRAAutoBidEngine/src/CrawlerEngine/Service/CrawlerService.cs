@@ -1,6 +1,3 @@
-// 结果页爬虫：GET 设置 BaiduSearchUrl ?wd=关键词&area=Ajax地域码&device=pc|mobile&live=0|1，带账户Cookie；
-// 解析页面中每条广告的元素 <div class="ad" data-position="1|2|3|4" data-rank="n" data-url="显示域名" [data-deeplink="1"]>，
-// 按页面顺序。协议见 /tmp/team/PROTOCOL.md "Search page"。
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -19,7 +16,9 @@ using VALNOTRA.CrawlerEngine.Entity;
 namespace VALNOTRA.CrawlerEngine.Service
 {
     /// <summary>
-    /// 百度结果页爬虫
+    /// 百度结果页爬虫：GET 设置 BaiduSearchUrl ?wd=关键词&amp;area=Ajax地域码&amp;device=pc|mobile&amp;live=0|1，带账户Cookie；
+    /// 解析页面中每条广告的元素 &lt;div class="ad" data-position="1|2|3|4" data-rank="n" data-url="显示域名" [data-deeplink="1"]&gt;，
+    /// 按页面顺序。stubs/Program.cs 按此协议应答。
     /// </summary>
     public class CrawlerService
     {
