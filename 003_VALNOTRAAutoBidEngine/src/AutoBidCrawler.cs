@@ -231,7 +231,7 @@ namespace VALNOTRA.AutoBid.Engine {
             word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;
             autoBid.PrintDebugLog(string.Format("【{0}】一步最高取值{1}:{2}", word.Name, word.BidData.OriginalBid, word.BidData.MemoryOriginalMaxBid));
             word.BidData.logs.Add(autoBid.BuiledLog(word, 5));
-            lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+            autoBid.autoBidUpload.WatingWords.Add(word);
         }
 
         private static void CrawlerErrorHandle(AutoBid autoBid, AutoBidKeyword word, CrawlerItem state) {
@@ -413,7 +413,7 @@ namespace VALNOTRA.AutoBid.Engine {
                 word.BidData.logs.Add(autoBid.BuiledLog(word));
                 autoBid.WordChangedHandle(word);
 
-                lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+                autoBid.autoBidUpload.WatingWords.Add(word);
                 return;
             }
             word.BidData.logs.Add(autoBid.BuiledLog(word));
@@ -481,7 +481,7 @@ namespace VALNOTRA.AutoBid.Engine {
                         autoBid.PrintDebugLog($"【{word.Keyword.Name}】搜索无效:不爬虫、直接去竞价");
                         autoBid.PrintDebugLog($"【{word.Keyword.Name}】NewPrice：{word.BidData.NewBid}");
                         autoBid.WordChangedHandle(word);
-                        lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+                        autoBid.autoBidUpload.WatingWords.Add(word);
                         return true;
                     }
                 }
@@ -543,7 +543,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.PrintDebugLog($"【{word.Keyword.Name}】再一次搜索无效，有排名:结束竞价");
                     autoBid.PrintDebugLog($"【{word.Keyword.Name}】价格回滚：{word.BidData.NewBid}");
                     word.BidData.logs.Add(autoBid.BuiledLog(word, 8));
-                    lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+                    autoBid.autoBidUpload.WatingWords.Add(word);
                     return true;
                 }
             }

@@ -434,7 +434,7 @@ namespace VALNOTRA.AutoBid.Engine
 
                 word.BidData.logs.Add(autoBid.BuiledLog(word));
                 autoBid.WordChangedHandle(word);
-                lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+                autoBid.autoBidUpload.WatingWords.Add(word);
                 return;
             }
             word.BidData.logs.Add(autoBid.BuiledLog(word));
@@ -523,7 +523,7 @@ namespace VALNOTRA.AutoBid.Engine
                     autoBid.PrintDebugLog(string.Format("【{0}】再一次搜索无效，有排名:结束竞价", word.Keyword.Name));
                     autoBid.PrintDebugLog(string.Format("【{0}】价格回滚：{1}", word.Keyword.Name, word.BidData.NewBid));
                     word.BidData.logs.Add(autoBid.BuiledLog(word, 8));
-                    lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+                    autoBid.autoBidUpload.WatingWords.Add(word);
                     return true;
                 }
             }
@@ -544,7 +544,7 @@ namespace VALNOTRA.AutoBid.Engine
             autoBid.PrintDebugLog(string.Format("【{0}】一步最高取值{1}:{2}", word.Name, word.BidData.OriginalBid, word.BidData.MemoryOriginalMaxBid));
 
             word.BidData.logs.Add(autoBid.BuiledLog(word, 5));
-            lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+            autoBid.autoBidUpload.WatingWords.Add(word);
         }
 
         private static readonly Dictionary<PositionType, int> DicSort = new Dictionary<PositionType, int>

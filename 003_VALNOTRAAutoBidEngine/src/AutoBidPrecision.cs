@@ -74,7 +74,7 @@ namespace VALNOTRA.AutoBid.Engine
                         }
                     }
 
-                    lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+                    autoBid.autoBidUpload.WatingWords.Add(word);
                     autoBid.PrintDebugLog(string.Format("【{0}】完成：超高限价:结束竞价", word.Keyword.Name));
                 }
                 else
@@ -117,7 +117,7 @@ namespace VALNOTRA.AutoBid.Engine
                 word.BidData.NewBid = word.BidData.BidPric;
                 word.BidData.logs.Add(autoBid.BuiledLog(word,14));
                 autoBid.PrintDebugLog(string.Format("【{0}】完成：超低限价:结束竞价", word.Keyword.Name));
-                lock (autoBid.autoBidUpload.WatingWords) autoBid.autoBidUpload.WatingWords.Add(word);
+                autoBid.autoBidUpload.WatingWords.Add(word);
                 autoBid.WordCompletedHandle(word);
                 return true;
             }

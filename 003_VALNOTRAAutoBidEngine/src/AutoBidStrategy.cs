@@ -95,7 +95,7 @@ namespace VALNOTRA.AutoBid.Engine
                         tlog.NewBid = word.BidData.NewBid;
                         tlog.Status = 7;
                         word.BidData.logs.Add(tlog);
-                        lock (this.autoBid.autoBidUpload.WatingWords) this.autoBid.autoBidUpload.WatingWords.Add(word);
+                        this.autoBid.autoBidUpload.WatingWords.Add(word);
                         this.autoBid.WordCompletedHandle(word);
                         return;
                     }
@@ -165,7 +165,7 @@ namespace VALNOTRA.AutoBid.Engine
                         if (this.autoBid.autoBidUpload.ExceptionWordHandle(word))
                         {
                             this.autoBid.PrintDebugLog(string.Format("【{0}】进入上传价格队列", word.Keyword.Name));             
-                            lock (this.autoBid.autoBidUpload.WatingWords) this.autoBid.autoBidUpload.WatingWords.Add(word);
+                            this.autoBid.autoBidUpload.WatingWords.Add(word);
                         }
                         else
                         {
@@ -188,7 +188,7 @@ namespace VALNOTRA.AutoBid.Engine
                         return;
                     }
                     this.autoBid.PrintDebugLog(string.Format("【{0}】进入上传价格队列", word.Keyword.Name));                                    
-                    lock (this.autoBid.autoBidUpload.WatingWords) this.autoBid.autoBidUpload.WatingWords.Add(word);
+                    this.autoBid.autoBidUpload.WatingWords.Add(word);
                     this.autoBid.PrintDebugLog(string.Format("【{0}】进入上传价格队列后", word.Keyword.Name));
                 }
             }
@@ -578,7 +578,7 @@ namespace VALNOTRA.AutoBid.Engine
                 word.BidData.DetailInfoMsg = "逆向词";
                 this.autoBid.BackOrginalPrice(word);
                 word.BidData.logs.Add(this.autoBid.BuiledLog(word, 7));
-                lock (this.autoBid.autoBidUpload.WatingWords) this.autoBid.autoBidUpload.WatingWords.Add(word);
+                this.autoBid.autoBidUpload.WatingWords.Add(word);
                 this.autoBid.WordCompletedHandle(word);
                 return true;
             }

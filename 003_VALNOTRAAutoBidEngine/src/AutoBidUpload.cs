@@ -42,7 +42,7 @@ namespace VALNOTRA.AutoBid.Engine
 
      
         #endregion
-        internal IList<AutoBidKeyword> WatingWords=new List<AutoBidKeyword>();
+        internal IList<AutoBidKeyword> WatingWords=new WaitingWordList();
         public int AjaxUploadRetryTimes = 3;
         private List<Thread> uploadThreads=new List<Thread>();
         /// <summary>
