@@ -91,7 +91,7 @@ namespace VALNOTRA.Ajax.Supplier.AjaxComm
             }
         }
 
-        private string GetLogPath()
+        internal static string GetLogPath()
         {
             var logPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 ConfigurationManager.AppSettings["BaiduAutoBidLog"]);

@@ -1,8 +1,8 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using VALNOTRA.Ajax.Supplier.AjaxComm;
 
 namespace VALNOTRA.Common
 {
@@ -43,7 +43,7 @@ namespace VALNOTRA.Common
                 StringBuilder logContent = new StringBuilder();
                 logContent.AppendLine(string.Format("DateTime:{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now));
                 logContent.AppendLine(string.Format("Message:{0}", message));
-                string logFile = Path.Combine(GetLogPath(), string.Format("{0}_{1:yyyyMMdd}.log", _name, DateTime.Now));
+                string logFile = Path.Combine(Logger.GetLogPath(), string.Format("{0}_{1:yyyyMMdd}.log", _name, DateTime.Now));
                 lock (_lockObj)
                 {
                     File.AppendAllText(logFile, logContent.ToString());
@@ -54,18 +54,6 @@ namespace VALNOTRA.Common
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
             }
-        }
-
-        private string GetLogPath()
-        {
-            var logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                ConfigurationManager.AppSettings["BaiduAutoBidLog"]);
-
-            if (!Directory.Exists(logPath))
-            {
-                Directory.CreateDirectory(logPath);
-            }
-            return logPath;
         }
     }
 }
