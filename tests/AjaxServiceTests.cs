@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using VALNOTRA.Ajax.Supplier;
 using VALNOTRA.Ajax.Supplier.AjaxComm;
 using VALNOTRA.Autobid.Common;
@@ -149,6 +152,39 @@ namespace VALNOTRA.AutoBid.Tests
             IDictionary<long, float[]> units = new Dictionary<long, float[]>();
             IDictionary<long, string[]> areas = new Dictionary<long, string[]>();
             this.service.SyncAutoBidInfo(Cookie, planIds, null, keywordIds, ref plans, ref units, ref words, ref areas);
+        }
+    }
+
+    /// <summary>The stand-in's account with 17998 more keywords in unit 2002, so that this unit alone fills one keyword request.</summary>
+    public sealed class BigUnitStandInFixture : StandInFixture
+    {
+        public BigUnitStandInFixture() : base(account =>
+        {
+            JArray keywords = (JArray)account["keywords"];
+            for (int i = 0; i < 17998; i++)
+            {
+                keywords.Add(new JObject { { "id", 100000 + i }, { "unitId", 2002 }, { "name", "鲜花" + i }, { "bid", 1.0 }, { "matchType", 63 } });
+            }
+        })
+        {
+        }
+    }
+
+    public class AjaxServiceBigUnitTests : IClassFixture<BigUnitStandInFixture>
+    {
+        [Fact]
+        public void DownloadMaterialOfAPlanWhoseUnitAloneFillsOneRequest()
+        {
+            List<PlanEntity> plans = null;
+            List<UnitEntity> units = new List<UnitEntity>();
+            List<KeywordEntity> keywords = new List<KeywordEntity>();
+
+            Task download = Task.Run(() => AjaxServiceFactory.GetIAjaxService().DownloadBaiduTuiguangMaterial(
+                StandInFixture.UserId, StandInFixture.Cookie, 1001, PerformanceTimeRange.All, ref plans, ref units, ref keywords));
+
+            Assert.True(download.Wait(TimeSpan.FromSeconds(60)), "the download does not end");
+            Assert.Equal(18002, keywords.Count);
+            Assert.Equal(new long[] { 3001, 3002, 3003, 3004 }, keywords.Take(4).Select(k => k.KeywordId));
         }
     }
 }

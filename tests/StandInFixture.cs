@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace VALNOTRA.AutoBid.Tests
@@ -11,7 +12,7 @@ namespace VALNOTRA.AutoBid.Tests
     /// Starts the Baidu stand-in (stubs/, copied beside this assembly) on the port App.config names, with a fresh
     /// copy of its account, and stops it by its pid when the collection is done.
     /// </summary>
-    public sealed class StandInFixture : IDisposable
+    public class StandInFixture : IDisposable
     {
         public const string Prefix = "http://127.0.0.1:18090/";
         public const long UserId = 6300001;
@@ -25,11 +26,22 @@ namespace VALNOTRA.AutoBid.Tests
         private readonly Process process;
         private readonly string accountFile;
 
-        public StandInFixture()
+        public StandInFixture() : this(null)
+        {
+        }
+
+        /// <summary>Starts it with the account that <paramref name="change"/> makes of stubs/account.json.</summary>
+        protected StandInFixture(Action<JObject> change)
         {
             string folder = Path.GetDirectoryName(new Uri(typeof(StandInFixture).Assembly.CodeBase).LocalPath);
             this.accountFile = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N") + ".json");
             File.Copy(Path.Combine(folder, "account.json"), this.accountFile);
+            if (change != null)
+            {
+                JObject account = JObject.Parse(File.ReadAllText(this.accountFile));
+                change(account);
+                File.WriteAllText(this.accountFile, account.ToString());
+            }
             ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"",
                 Path.Combine(folder, "BaiduStandIn.exe"), Prefix, this.accountFile))
             {

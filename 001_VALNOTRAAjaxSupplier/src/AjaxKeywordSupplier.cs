@@ -328,12 +328,12 @@ namespace VALNOTRA.Ajax.Supplier
                             if ((error as JProperty).Value.SelectToken("winfoid.code") != null)
                             {
                                 errCode = (error as JProperty).Value.SelectToken("winfoid.code").ToString();
-                                errMessage = (error as JProperty).Value.SelectToken("winfoid.message").ToString();
+                                errMessage = Convert.ToString((error as JProperty).Value.SelectToken("winfoid.message"));
                             }
                             else if ((error as JProperty).Value.SelectToken("bid.code") != null)
                             {
                                 errCode = (error as JProperty).Value.SelectToken("bid.code").ToString();
-                                errMessage = (error as JProperty).Value.SelectToken("bid.message").ToString();
+                                errMessage = Convert.ToString((error as JProperty).Value.SelectToken("bid.message"));
                             }
                             switch (errCode)
                             {

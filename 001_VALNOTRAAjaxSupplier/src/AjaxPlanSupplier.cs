@@ -103,7 +103,15 @@ namespace VALNOTRA.Ajax.Supplier
             try
             {
                 var resultJson = this.GetMaterial(postPara);
-                CheckResponseResult(resultJson);
+                //不指定计划时，计划个数是0只说明账户下没有计划
+                if (postPara.Condition != null)
+                {
+                    CheckResponseResult(resultJson);
+                }
+                else
+                {
+                    base.CheckResponseResult(resultJson);
+                }
                 JObject jresult = JObject.Parse(resultJson);
                 var planList = jresult["data"]["listData"].Children().ToList();
                 PlanEntity planEntity;

@@ -70,7 +70,7 @@ namespace VALNOTRA.Ajax.Supplier
                         int mtlCnt = 0;
                         for (int i = 0; i < planTreeList.Count; i++)
                         {
-                            if (mtlCnt + int.Parse(planTreeList[i].SubMtlCount) >= 18000)
+                            if (needDown.Count > 0 && mtlCnt + int.Parse(planTreeList[i].SubMtlCount) >= 18000)
                             {
                                 keywordList.AddRange(DoFunctionCall(() =>
                                 {
@@ -88,7 +88,7 @@ namespace VALNOTRA.Ajax.Supplier
 
                             if (i + 1 == planTreeList.Count)
                             {
-                                if (mtlCnt < 18000)
+                                if (needDown.Count > 0)
                                 {
                                     keywordList.AddRange(DoFunctionCall(() =>
                                     {
@@ -375,7 +375,10 @@ namespace VALNOTRA.Ajax.Supplier
                 catch (Exception ex)
                 {
                     LogHandlerService.DefaultLogger.WriteLog(ex);
-                    count++;
+                    if (++count >= AjaxRetryTimes)
+                    {
+                        throw;
+                    }
                     Thread.Sleep(1000);
                 }
             }

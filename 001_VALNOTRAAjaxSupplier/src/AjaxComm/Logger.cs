@@ -51,6 +51,10 @@ namespace VALNOTRA.Ajax.Supplier.AjaxComm
 
         public static void ClearInstance()
         {
+            if (_logListeners != null)
+            {
+                _logListeners.Dispose();
+            }
             _instance = null;
         }
 
@@ -80,6 +84,7 @@ namespace VALNOTRA.Ajax.Supplier.AjaxComm
                 StringBuilder logContent = new StringBuilder();
                 logContent.AppendLine(string.Format("DateTime:{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now));
                 logContent.AppendLine(string.Format("ErrorType:{0}", logtype));
+                logContent.AppendLine(string.Format("Title:{0}", title));
                 logContent.AppendLine(string.Format("Message:{0}", message));
                 _logListeners.WriteLine(logContent.ToString());
                 _logListeners.Flush();
