@@ -198,12 +198,12 @@ namespace VALNOTRA.Autobid.Common.Cookie
             IEnumerable<long> accountIds;
             lock (locker)
             {
-                accountIds = _dicCookies.Keys;
+                accountIds = _dicCookies.Keys.ToList();
             }
             foreach (var item in accountIds)
             {
                 BaiduAccountCookie cookie = GetCookie(item);
-                if (cookie.CheckCookie())
+                if (cookie != null && cookie.CheckCookie())
                 {
                     return true;
                 }
