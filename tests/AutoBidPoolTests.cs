@@ -112,6 +112,30 @@ namespace VALNOTRA.AutoBid.Tests
             }
         }
 
+        [Fact]
+        public void TaskWhoseBidLoopFailsLetsGoOfItsCrawlerShare()
+        {
+            var task = Task(950003);
+            VALNOTRARegion region = VALNOTRARegion.CurrentRegion;
+            int before = CrawlerEquilibrium.MaxThread;
+            VALNOTRARegion.CurrentRegion = null;   // the host has not set this machine's region: the bid loop throws
+            try
+            {
+                Run(task, words =>
+                {
+                    Assert.True(StandInFixture.WaitFor(() => words.Any(w => w.BidData.Running)), "the task did not start");
+                    bool released = StandInFixture.WaitFor(() => CrawlerEquilibrium.MaxThread == before);
+                    VALNOTRARegion.CurrentRegion = region;
+                    AutoBidPool.QuitBid(task);
+                    Assert.True(released, "the failed task still counts as running");
+                });
+            }
+            finally
+            {
+                VALNOTRARegion.CurrentRegion = region;
+            }
+        }
+
         private static AutoBidTask Task(int id)
         {
             return new AutoBidTask

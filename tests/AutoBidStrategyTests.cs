@@ -201,7 +201,7 @@ namespace VALNOTRA.AutoBid.Tests
             Assert.DoesNotContain(word, completed);
         }
 
-        /// <summary>OptimalRank, no impression at the ceiling: the best rank logged under it is taken, else the word fails.</summary>
+        /// <summary>OptimalRank, no impression at the ceiling: the best rank logged under it is taken (a log without rank is none), else the word fails.</summary>
         [Theory]
         [InlineData(true, AutoBidKeywordStatus.Succeeded, DetailInfo.SuggestRank, 2.9, 3)]
         [InlineData(false, AutoBidKeywordStatus.Failed, DetailInfo.NoImpression, 1.5, 99)]
@@ -211,6 +211,7 @@ namespace VALNOTRA.AutoBid.Tests
             var word = Word(3f, 99);
             if (logged)
             {
+                word.BidData.logs.Add(new AutoBidLog { Price = 2.5f, CurrentPosition = 0, PositionType = -1, Status = 2 });   // no ad seen: no rank
                 word.BidData.logs.Add(new AutoBidLog { Price = 2.9f, CurrentPosition = 3, PositionType = 1, Status = 2 });
             }
 

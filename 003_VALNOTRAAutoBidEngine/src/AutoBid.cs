@@ -293,6 +293,9 @@ namespace VALNOTRA.AutoBid.Engine
             {
                 LogHandlerService.DefaultLogger.WriteLog(ex);
                 PrintDebugLog(string.Format("异常:{0}", ex.Message + "&" + ex.StackTrace));
+                //出价线程已退出：停止检查计划状态的线程，任务不再占用爬虫线程
+                Running = false;
+                CrawlerEquilibrium.TaskCountDecrement();
             }
         }
 

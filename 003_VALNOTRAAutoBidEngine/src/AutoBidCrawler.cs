@@ -391,7 +391,7 @@ namespace VALNOTRA.AutoBid.Engine {
                 word.MoblieCurrentPositionType = word.BidData.PositionType;
 
                 word.MoblieOriginalPositionType = word.MoblieOriginalPositionType >= 0 ? word.MoblieOriginalPositionType : word.BidData.PositionType;
-                word.MoblieOriginalPosition = word.MoblieOriginalPosition >= 0 ? word.MoblieOriginalPosition : word.BidData.OriginalPosition;
+                word.MoblieOriginalPosition = word.MoblieOriginalPosition > 0 ? word.MoblieOriginalPosition : word.BidData.OriginalPosition;
             }
             else {
                 word.PcCurrentPositionType = word.BidData.PositionType;

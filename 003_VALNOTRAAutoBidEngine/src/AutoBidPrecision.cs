@@ -46,7 +46,9 @@ namespace VALNOTRA.AutoBid.Engine
 
                 if ((autoBid.Task.BidDevice == BidDevice.Mobile
                     ? word.Keyword.Price.PCToMobile(word.Keyword.MPriceFactor)
-                    : word.Keyword.Price) != word.PcOriginalPrice)
+                    : word.Keyword.Price) != (autoBid.Task.BidDevice == BidDevice.Mobile
+                    ? word.PcOriginalPrice.PCToMobile(word.Keyword.MPriceFactor)
+                    : word.PcOriginalPrice))
                 {
                     if (autoBid.Task.StrategyOverlimitedPrice == StrategyOverlimitedPrice.CeilingPrice)
                     {

@@ -359,7 +359,7 @@ namespace VALNOTRA.AutoBid.Engine
                                     AutoBidLog r = null;    // 排名最优化中的右排名日志
                                     if (autoBid.Task.LeftDesiredPosition != 0)
                                     {
-                                        var ls = lstLog.Where(i => i.Price <= autoBid.Task.LeftMaxBid && i.CurrentPosition <= 10);
+                                        var ls = lstLog.Where(i => i.Price <= autoBid.Task.LeftMaxBid && i.CurrentPosition > 0 && i.CurrentPosition <= 10);
                                         if (ls != null)
                                         {
                                             l = ls.OrderBy(l1 => l1.CurrentPosition).FirstOrDefault();
@@ -367,7 +367,7 @@ namespace VALNOTRA.AutoBid.Engine
                                     }
                                     if (autoBid.Task.TopDesiredPosition != 0)
                                     {
-                                        var ls = lstLog.Where(i => i.Price <= autoBid.Task.TopMaxBid && i.CurrentPosition <= 10);
+                                        var ls = lstLog.Where(i => i.Price <= autoBid.Task.TopMaxBid && i.CurrentPosition > 0 && i.CurrentPosition <= 10);
                                         if (ls != null)
                                         {
                                             t = ls.OrderBy(l1 => l1.CurrentPosition).FirstOrDefault();

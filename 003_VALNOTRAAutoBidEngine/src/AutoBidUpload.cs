@@ -132,7 +132,7 @@ namespace VALNOTRA.AutoBid.Engine
                     }
                     if (errorIdList != null&&errorIdList.Any())
                     {
-                        uploadList = uploadList.Where(c => errorIdList.Contains(c.KeywordId));
+                        uploadList = uploadList.Where(c => errorIdList.Contains(c.KeywordId)).ToList();
                         continue;
                     }
                     else
