@@ -54,6 +54,14 @@ namespace VALNOTRA.AutoBid.Tests
             Assert.Equal("new-pass", Stored(910002).Password);
             Assert.Equal(new[] { "c.example" }, Stored(910002).AccountDomains);
 
+            // domain settings made through UpdateAccountDomain outlast a later save of the account
+            changed.UserSettingDomain = new[] { "d.example" };
+            changed.IsSpecifiedDomains = true;
+            dal.UpdateAccountDomain(changed);
+            Assert.True(dal.SaveBaiduTuiguangUser(Account(910002)));
+            Assert.Equal(new[] { "d.example" }, Stored(910002).UserSettingDomain);
+            Assert.True(Stored(910002).IsSpecifiedDomains);
+
             dal.DeleteBaiduTuiguangUser(new[] { changed });
             Assert.Null(Stored(910002));
         }

@@ -53,6 +53,9 @@ namespace VALNOTRA.AutoBid.Tests
             Assert.Equal(StrategyOverlimitedPrice.Ignore, read.StrategyOverlimitedPrice);
             Assert.Equal(new[] { "a", "[b]" }, read.ForbidKeywords);
             Assert.Equal(new DateTime(2030, 1, 2, 8, 30, 0), read.ScheduleStartTime);
+
+            // a task whose settings cannot be stored (it has no name) is not reported as saved
+            Assert.Null(dal.SaveTask(new AutoBidTask { AccountId = Account }));
         }
 
         [Fact]

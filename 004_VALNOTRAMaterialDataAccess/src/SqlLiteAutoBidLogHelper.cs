@@ -125,10 +125,11 @@ namespace VALNOTRA.MaterialDataAccess
                 }
                 catch (SQLiteException E)
                 {
-                    // A SQLiteException is logged and rolled back without being rethrown, so the
-                    // method returns normally. Other exception types leave the method uncaught.
+                    // A SQLiteException is logged, rolled back and rethrown. Other exception types
+                    // leave the method uncaught.
                     DbHelper.DbRecordLog(E);
                     tx.Rollback();
+                    throw;
                 }
             }
         }

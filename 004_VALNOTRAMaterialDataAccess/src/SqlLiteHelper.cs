@@ -376,10 +376,11 @@ namespace VALNOTRA.MaterialDataAccess
                 catch (SQLiteException ex)
                 {
                     // Only SQLiteException is caught: after logging, the rollback undoes every
-                    // statement of the batch and the method returns normally, so the caller sees
-                    // no exception; other exception types propagate.
+                    // statement of the batch and the exception is passed on to the caller; other
+                    // exception types propagate.
                     DbHelper.DbRecordLog(ex);
                     tx.Rollback();  
+                    throw;
                 }
             }
         }
@@ -411,6 +412,7 @@ namespace VALNOTRA.MaterialDataAccess
                 {
                     DbHelper.DbRecordLog(ex);
                     tx.Rollback();
+                    throw;
                 }
             }
         }
@@ -446,6 +448,7 @@ namespace VALNOTRA.MaterialDataAccess
                 {
                     DbHelper.DbRecordLog(ex);
                     tx.Rollback();
+                    throw;
                 }
 
             }
@@ -491,6 +494,7 @@ namespace VALNOTRA.MaterialDataAccess
                 {
                     DbHelper.DbRecordLog(ex);
                     tx.Rollback();
+                    throw;
                 }
             }
         }
@@ -530,6 +534,7 @@ namespace VALNOTRA.MaterialDataAccess
                 {
                     DbHelper.DbRecordLog(ex);
                     tx.Rollback();
+                    throw;
                 }
             }
         }
@@ -570,6 +575,7 @@ namespace VALNOTRA.MaterialDataAccess
                 {
                     DbHelper.DbRecordLog(ex);
                     tx.Rollback();
+                    throw;
                 }
             }
         }

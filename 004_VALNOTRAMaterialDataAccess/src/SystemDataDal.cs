@@ -48,7 +48,8 @@ namespace VALNOTRA.MaterialDataAccess
             try
             {
                 string sql =
-                    "replace into [tblBaiduTuiguangAccount](Id,ParentId,UserName,Password,Token,Question,Answer,AccountType,AccountDomains,RegionTarget,LastUpdateTime,Mobile,TotalCost)values(@Id,@ParentId,@UserName,@Password,@Token,@Question,@Answer,@AccountType,@AccountDomains,@RegionTarget,strftime('%s','now','localtime'),@Mobile,@TotalCost);";
+                    "replace into [tblBaiduTuiguangAccount](Id,ParentId,UserName,Password,Token,Question,Answer,AccountType,AccountDomains,RegionTarget,LastUpdateTime,Mobile,TotalCost,UserSettingDomain,IsSpecifiedDomains)values(@Id,@ParentId,@UserName,@Password,@Token,@Question,@Answer,@AccountType,@AccountDomains,@RegionTarget,strftime('%s','now','localtime'),@Mobile,@TotalCost,"
+                    + "coalesce((select UserSettingDomain from tblBaiduTuiguangAccount where Id=@Id),''),coalesce((select IsSpecifiedDomains from tblBaiduTuiguangAccount where Id=@Id),0));";
                 SQLiteParameter[] parameters = new[]
                 {
                     new SQLiteParameter("@Id",DbType.Int64){Value=account.ID},
