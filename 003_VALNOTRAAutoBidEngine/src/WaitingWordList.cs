@@ -12,7 +12,8 @@ namespace VALNOTRA.AutoBid.Engine
         {
             lock (this)
             {
-                base.InsertItem(index, item);
+                // Add 在锁外取 index（当时的 Count），其间别的线程可能已加词，所以总是加到队尾
+                base.InsertItem(Items.Count, item);
             }
         }
     }
