@@ -55,6 +55,11 @@ namespace VALNOTRA.AutoBid.Tests
             Assert.Equal("改名", words[1003].Name);
             Assert.Equal("Gift Box", words[1004].Name);
             Assert.Equal("新计划", dal.GetAllPlan(920003).Single(p => p.ID == 12).Name);
+
+            // Status is NOT NULL: the whole batch is rolled back and the caller is told.
+            Assert.Throws<System.Data.SQLite.SQLiteException>(() => update.UpdatePlanBaseProperty(920003, "Status",
+                new Dictionary<long, object> { { 11, (int)PlanStatus.Paused }, { 12, null } }));
+            Assert.NotEqual(PlanStatus.Paused, dal.GetAllPlan(920003).Single(p => p.ID == 11).Status);
         }
 
         [Fact]
