@@ -44,7 +44,7 @@ namespace VALNOTRA.Autobid.Common.Common
                         LoadCommonConfig();
                     }
 
-                    return CommonConfigManager._commonConfig;
+                    return _commonConfig;
                 }
             }
             set
@@ -90,7 +90,7 @@ namespace VALNOTRA.Autobid.Common.Common
                         LoadPowerOffConfig();
                     }
 
-                    return CommonConfigManager._powerOffConfig;
+                    return _powerOffConfig;
                 }
             }
             set
@@ -158,19 +158,19 @@ namespace VALNOTRA.Autobid.Common.Common
                         continue;
                     }
 
-                    DateTime c = DateTime.Now;
+                    DateTime now = DateTime.Now;
 
                     // The window is strictly after the chosen time and strictly less than one
                     // minute after it. With the time at 22:00:00, a check at 22:00:30 breaks out,
                     // while a check at exactly 22:00:00 or at 22:01:00 keeps waiting.
-                    if (c <= config.SpecifiedPowerOffTime)
+                    if (now <= config.SpecifiedPowerOffTime)
                     {
                         continue;
                     }
 
                     // A check that falls a minute or more past the chosen time keeps looping
                     // rather than shutting down.
-                    if (c >= config.SpecifiedPowerOffTime.AddMinutes(1))
+                    if (now >= config.SpecifiedPowerOffTime.AddMinutes(1))
                     {
                         continue;
                     }
@@ -227,7 +227,7 @@ namespace VALNOTRA.Autobid.Common.Common
                         LoadInternalConfig();
                     }
 
-                    return CommonConfigManager._internalConfig;
+                    return _internalConfig;
                 }
             }
         }
@@ -460,25 +460,25 @@ namespace VALNOTRA.Autobid.Common.Common
                     {
                         // Decoded as GB2312, so a file saved in another encoding with non-ASCII
                         // text in a value may decode wrongly.
-                        using (StreamReader read = new StreamReader(fs, Encoding.GetEncoding("GB2312")))
+                        using (StreamReader reader = new StreamReader(fs, Encoding.GetEncoding("GB2312")))
                         {
-                            while (!read.EndOfStream)
+                            while (!reader.EndOfStream)
                             {
-                                string line = read.ReadLine();
+                                string line = reader.ReadLine();
 
                                 if (!string.IsNullOrEmpty(line))
                                 {
                                     // Splits on every '='. For example, 'BidFastKey = 6' becomes
                                     // 'BidFastKey ' and ' 6', which are trimmed below to
                                     // BidFastKey and 6.
-                                    string[] arrays = line.Split(new char[] { '=' });
+                                    string[] parts = line.Split(new char[] { '=' });
 
                                     // Any line without exactly one '=' is ignored whole, including
                                     // values that themselves contain '='.
-                                    if (arrays.Length == 2)
+                                    if (parts.Length == 2)
                                     {
-                                        string key = arrays[0].Trim();
-                                        string value = arrays[1].Trim();
+                                        string key = parts[0].Trim();
+                                        string value = parts[1].Trim();
 
                                         // Empty keys or values are dropped. For a repeated key the
                                         // first line wins, and later ones are skipped rather than

@@ -114,20 +114,18 @@ namespace VALNOTRA.Autobid.Common.Cookie
         {
             using (BaiduTuiguangLogin loginForm = new BaiduTuiguangLogin(cookie.Name, cookie.Password, cookie.Account.Mobile, true))
             {
-                DialogResult result = DialogResult.Cancel;
-
                 if (mainControl != null && mainControl.InvokeRequired)
                 {
                     mainControl.Invoke(new Action(
                         () =>
                         {
-                            result = loginForm.ShowDialog(CommonCenter.AppMainForm);
+                            loginForm.ShowDialog(CommonCenter.AppMainForm);
                         })
                         );
                 }
                 else
                 {
-                    result = loginForm.ShowDialog(CommonCenter.AppMainForm);
+                    loginForm.ShowDialog(CommonCenter.AppMainForm);
                 }
                 if (!string.IsNullOrEmpty(loginForm.Cookie))
                 {

@@ -13,7 +13,7 @@ namespace VALNOTRA.Autobid.Common.TaskModel
         /// <summary>
         /// 利用该参数恢复父地域该参数为0时的父地域ID
         /// </summary>
-        int ParentApiId;
+        int parentApiId;
         /// <summary>
         /// 任务ID
         /// </summary>
@@ -56,15 +56,15 @@ namespace VALNOTRA.Autobid.Common.TaskModel
         {
             get
             {
-                if (ParentApiId == -1)
+                if (parentApiId == -1)
                     return 0;
-                return ParentApiId;
+                return parentApiId;
             }
             set
             {
                 if (value == -1)
-                    this.ParentApiId = 0;
-                else this.ParentApiId = value;
+                    this.parentApiId = 0;
+                else this.parentApiId = value;
             }
         }
         /// <summary>
