@@ -82,7 +82,7 @@ namespace VALNOTRA.AutoBid.Tests
             strategy.ComputingBid(word);
 
             Assert.Equal(skipped, word.BidData.Status == AutoBidKeywordStatus.Succeeded);
-            Assert.Equal(skipped, word.BidData.logs.Any(l => l.Status == 33));
+            Assert.Equal(skipped, word.BidData.logs.Any(l => l.Status == (int)LogStatus.Ignore));
             Assert.Equal(skipped, completed.Contains(word));
             Assert.Equal(!skipped, Queued(word));
             Assert.Equal(skipped, word.BidData.NewBid == 2f);
@@ -104,7 +104,7 @@ namespace VALNOTRA.AutoBid.Tests
             strategy.ComputingBid(word);
 
             Assert.Equal(reverse, word.BidData.DetailInfoCode == DetailInfo.TheReverse);
-            Assert.Equal(reverse, word.BidData.logs.Any(l => l.Status == 7));
+            Assert.Equal(reverse, word.BidData.logs.Any(l => l.Status == (int)LogStatus.TheRevers));
             if (reverse)
             {
                 Assert.Equal(AutoBidKeywordStatus.Failed, word.BidData.Status);

@@ -51,7 +51,7 @@ namespace VALNOTRA.AutoBid.Engine
         /// <summary>
         /// 计划状态检查
         /// </summary>
-        private CustomThread checkPlanStauts;
+        private CustomThread checkPlanStatusThread;
 
         public AutoBidTask Task { get; set; }
 
@@ -63,7 +63,7 @@ namespace VALNOTRA.AutoBid.Engine
         /// <summary>
         /// 线程数等待锁
         /// </summary>
-        private object lo = new object();
+        private object threadCountLock = new object();
 
         /// <summary>
         /// 控制出价程序是否运行－true 运行； false 停止
@@ -105,7 +105,7 @@ namespace VALNOTRA.AutoBid.Engine
 
         internal bool NeedCheckNetwork = false;
 
-        internal void ExecuteThread(object sender)
+        internal void ExecuteThread(object state)
         {
             try
             {
@@ -120,7 +120,7 @@ namespace VALNOTRA.AutoBid.Engine
                 //检查计划状态的线程
                 string checkPlanStatusThreadName = String.Format("{0} check plan status", Task.Name);
 
-                checkPlanStauts = CustomThread.Start(checkPlanStatusThreadName, () =>
+                checkPlanStatusThread = CustomThread.Start(checkPlanStatusThreadName, () =>
                 {
                     while (true)
                     {
@@ -129,7 +129,7 @@ namespace VALNOTRA.AutoBid.Engine
                         System.Threading.Thread.Sleep(CommonConfigManager.InternalConfig.BidCheckPlanStatusTime * 1000);
                     }
 
-                }, (arg2) => { });
+                }, (args) => { });
 
 
                 while (true)
@@ -171,7 +171,7 @@ namespace VALNOTRA.AutoBid.Engine
                             if (cancel > 0) break;
 
 
-                            lock (lo)
+                            lock (threadCountLock)
                             {
                                 while (CrawlerEquilibrium.MaxThread <= OneTaskAutoBidThreadsCount)
                                 {
@@ -265,9 +265,9 @@ namespace VALNOTRA.AutoBid.Engine
                     {
                         #region 任务完成
                         if (cancel > 0) break;
-                        if (checkPlanStauts != null && checkPlanStauts.Status == CustomThreadStatus.Running)
+                        if (checkPlanStatusThread != null && checkPlanStatusThread.Status == CustomThreadStatus.Running)
                         {
-                            checkPlanStauts.Cancel();
+                            checkPlanStatusThread.Cancel();
                         }
 
                         //关闭上传
@@ -546,7 +546,7 @@ namespace VALNOTRA.AutoBid.Engine
                 }
 
                 var words = BidKeyword.Where(w => w.BidData.Status != AutoBidKeywordStatus.Succeeded
-                        && !(w.BidData.Status == AutoBidKeywordStatus.Failed)).ToList();
+                        && w.BidData.Status != AutoBidKeywordStatus.Failed).ToList();
 
                 words.ForEach(word =>
                 {
@@ -558,7 +558,7 @@ namespace VALNOTRA.AutoBid.Engine
                     WordCompletedHandle(word);
                 });
 
-                VALNOTRA.CrawlerEngine.Service.CrawlerService.GetInstance().CrawlerCancel(new int[1] { autoBidTask.Id });
+                VALNOTRA.CrawlerEngine.Service.CrawlerService.GetInstance().CrawlerCancel(new[] { autoBidTask.Id });
             }
             finally
             {

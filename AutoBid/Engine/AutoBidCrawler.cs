@@ -18,7 +18,8 @@ namespace VALNOTRA.AutoBid.Engine {
     /// 爬虫相关处理
     /// </summary>
     internal static class AutoBidCrawler {
-        private static object intoLock = new object();  /// <summary>
+        private static object intoLock = new object();
+        /// <summary>
         /// 进入爬虫队列
         /// </summary>
         /// <param name="autoBid"></param>
@@ -72,9 +73,9 @@ namespace VALNOTRA.AutoBid.Engine {
                         }
                         autoBid.PrintDebugLog($"【{word.Keyword.Name}】开始调整...b {word.Keyword.ID}");
 
-                        CrawlerService.GetInstance().CrawlAsync(act => {
+                        CrawlerService.GetInstance().CrawlAsync(state => {
                             Interlocked.Decrement(ref autoBid.OneTaskAutoBidThreadsCount);
-                            CallBackHandle(act, autoBid, word);
+                            CallBackHandle(state, autoBid, word);
                         }, request);
                     }
                     catch (Exception ex) {
@@ -87,7 +88,7 @@ namespace VALNOTRA.AutoBid.Engine {
 
         private static bool ExistEffectiveOfferPricehHandle(AutoBid autoBid, AutoBidKeyword word) {
             try {
-                var log = word.BidData.logs.Where(l => Math.Abs(l.Price - word.BidData.NewBid) < 0.02 && l.Status == 2).LastOrDefault();
+                var log = word.BidData.logs.Where(l => Math.Abs(l.Price - word.BidData.NewBid) < 0.02 && l.Status == (int)LogStatus.Bidding).LastOrDefault();
                 if (log != null) {
                     word.BidData.PositionType = log.PositionType;
                     word.BidData.CurrentPosition = log.CurrentPosition;
@@ -109,7 +110,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     }
                     autoBid.UpdatePrice(word);
                     autoBid.PrintDebugLog($"【{word.Name}】{word.BidData.BidPric}");
-                    autoBid.PrintDebugLog($"【{word.Name}】存在有效排名{(word.BidData.PositionType == 1 ? "左" : word.BidData.PositionType == 2 ? "顶" : word.BidData.PositionType == 3 ? "右" : word.BidData.PositionType.ToString())}:{word.BidData.CurrentPosition}");
+                    autoBid.PrintDebugLog($"【{word.Name}】存在有效排名{(word.BidData.PositionType == (int)PositionType.Left ? "左" : word.BidData.PositionType == (int)PositionType.Head ? "顶" : word.BidData.PositionType == (int)PositionType.Right ? "右" : word.BidData.PositionType.ToString())}:{word.BidData.CurrentPosition}");
 
                     if (autoBid.cancel > 0) {
                         return true;
@@ -129,12 +130,12 @@ namespace VALNOTRA.AutoBid.Engine {
             }
         }
 
-        private static void CallBackHandle(object obj, AutoBid autoBid, AutoBidKeyword word) {
+        private static void CallBackHandle(object state, AutoBid autoBid, AutoBidKeyword word) {
             try {
                 autoBid.PrintDebugLog($"【{word.Keyword.Name}】爬虫结束");
                 autoBid.UpdatePrice(word);
                 autoBid.PrintDebugLog($"【{word.Name}】{word.BidData.BidPric}");
-                CrawlerItem item = obj as CrawlerItem;
+                CrawlerItem item = state as CrawlerItem;
                 if (item == null) {
                     autoBid.PrintDebugLog($"【{word.Keyword.Name}】爬虫错误结束:state == null；重新进入队列");
                     word.BidData.RunTime = DateTime.Now;
@@ -172,8 +173,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     word.BidData.ReviewStatus = ReviewStatus.Review;
                     if (word.BidData.CurrentPosition > word.BidData.MemoryDesiredPosition && word.BidData.CurrentPosition > 0 && word.BidData.CurrentPosition < 91) {
                         int memoryDesiredPosition = 0;
-                        float price = autoBid.CeilingPriceOfNotDesiredPosition(out memoryDesiredPosition);
-                        word.BidData.MemoryMaxBid = price;
+                        word.BidData.MemoryMaxBid = autoBid.CeilingPriceOfNotDesiredPosition(out memoryDesiredPosition);
                         word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;
                         autoBid.PrintDebugLog(string.Format("【{0}】复查取值{1}:{2}", word.Name, word.BidData.OriginalBid, word.BidData.MemoryOriginalMaxBid));
                         word.BidData.MemoryMinBid = word.Keyword.Price;
@@ -200,11 +200,11 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.autoBidStrategy.ComputingBid(word);
                 }
                 else {
-                    int msp;
-                    var max = autoBid.CeilingPriceOfNotDesiredPosition(out msp);
+                    int desiredPosition;
+                    var max = autoBid.CeilingPriceOfNotDesiredPosition(out desiredPosition);
                     if (word.BidData.BidPric > max) {
                         autoBid.PrintDebugLog($"【{word.Name}】原始价格{word.BidData.BidPric}大于最高限价{max}，一步最高限价{max}");
-                        word.BidData.MemoryDesiredPosition = msp;
+                        word.BidData.MemoryDesiredPosition = desiredPosition;
                         OneStepHighestPrice(word, max, autoBid);
                         return;
                     }
@@ -230,13 +230,13 @@ namespace VALNOTRA.AutoBid.Engine {
             word.BidData.MemoryMaxBid = maxPric;
             word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;
             autoBid.PrintDebugLog(string.Format("【{0}】一步最高取值{1}:{2}", word.Name, word.BidData.OriginalBid, word.BidData.MemoryOriginalMaxBid));
-            word.BidData.logs.Add(autoBid.BuiledLog(word, 5));
+            word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.OneStepHighestPrice));
             autoBid.autoBidUpload.WatingWords.Add(word);
         }
 
         private static void CrawlerErrorHandle(AutoBid autoBid, AutoBidKeyword word, CrawlerItem state) {
             switch (state.Error.ErrorCode) {
-                case "20001":
+                case CrawlerErrorDefine.NetworkErr:
                     autoBid.NeedCheckNetwork = true;
                     word.BidData.DetailInfoCode = DetailInfo.NetworkBroken;
                     word.BidData.RunTime = DateTime.Now.AddSeconds((CommonConfigManager.CommonConfig.PriceEffectTime));
@@ -244,7 +244,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.PrintDebugLog(string.Format("【{0}】断网恢复中:重新进入队列{1}", word.Keyword.Name, CrawlerErrorDefine.NetworkErr));
                     autoBid.PrintLog(string.Format("【{0}】进入队列", word.Keyword.Name));
                     break;
-                case "20006":
+                case CrawlerErrorDefine.VifCodeErr:
                     autoBid.NeedCheckNetwork = true;
                     word.BidData.DetailInfoCode = DetailInfo.NetworkBroken;
                     word.BidData.RunTime = DateTime.Now.AddSeconds((CommonConfigManager.CommonConfig.PriceEffectTime));
@@ -252,7 +252,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.PrintDebugLog(string.Format("【{0}】:止访问:重新进入队列{1}", word.Keyword.Name, CrawlerErrorDefine.VifCodeErr));
                     autoBid.PrintLog(string.Format("【{0}】进入队列", word.Keyword.Name));
                     break;
-                case "20002":
+                case CrawlerErrorDefine.TimeOut:
                 case "40001":
                     autoBid.NeedCheckNetwork = true;
                     word.BidData.DetailInfoCode = DetailInfo.TimeOut;
@@ -261,7 +261,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.PrintDebugLog(string.Format("【{0}】访问超时:等待重新进入队列{1}", word.Keyword.Name, CrawlerErrorDefine.NetworkErr));
                     autoBid.PrintLog(string.Format("【{0}】进入队列", word.Keyword.Name));
                     break;
-                case "20004":
+                case CrawlerErrorDefine.OffenAccess:
                     Thread.Sleep(2000);
                     word.BidData.DetailInfoCode = DetailInfo.UnableAccessServer;
                     word.BidData.RunTime = DateTime.Now;
@@ -269,7 +269,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.PrintLog(string.Format("【{0}】进入队列", word.Keyword.Name));
                     autoBid.PrintDebugLog(string.Format("【{0}】访问频繁:重新进入队列{1}", word.Keyword.Name, CrawlerErrorDefine.OffenAccess));
                     break;
-                case "20003":
+                case CrawlerErrorDefine.InvalidCookie:
                     //20003为Coocie无效；重新进队列
                     word.BidData.DetailInfoCode = DetailInfo.InvalidToken;
                     word.BidData.RunTime = DateTime.Now;
@@ -277,52 +277,53 @@ namespace VALNOTRA.AutoBid.Engine {
                     autoBid.PrintLog(string.Format("【{0}】进入队列", word.Keyword.Name));
                     autoBid.PrintDebugLog(string.Format("【{0}】Cookie失效:重新进入队列{1}", word.Keyword.Name, CrawlerErrorDefine.NetworkErr));
                     break;
-                case "10003":
+                case CrawlerErrorDefine.InvalidArea:
                     //10003为地域ID无效，结束竞价；
                     word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                     word.BidData.DetailInfoCode = DetailInfo.InvalidArea;
                     word.BidData.DetailInfoMsg = "Invalid Area";
                     word.BidData.PositionType = -1;
-                    word.BidData.logs.Add(autoBid.BuiledLog(word, 11));
+                    word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.InvalidArea));
                     autoBid.PrintLog(string.Format("【{0}】完成:结束竞价", word.Keyword.Name));
                     autoBid.PrintDebugLog(string.Format("【{0}】爬虫无效地域:结束竞价{2}{1}；结束竞价", word.Keyword.Name, CrawlerErrorDefine.InvalidArea, CommonCenter.GetVALNOTRARegionById(autoBid.Task.RegionParentApiId, autoBid.Task.RegionChildAjaxId).Name));
                     autoBid.WordCompletedHandle(word);
                     break;
-                case "20005":
+                case CrawlerErrorDefine.OtherCrawlerErr:
                     word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                     word.BidData.DetailInfoCode = DetailInfo.UnableExpected;
                     word.BidData.DetailInfoMsg = "Unkown Error";
                     word.BidData.PositionType = -1;
-                    word.BidData.logs.Add(autoBid.BuiledLog(word, 12));
+                    word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.PositionFailed));
                     autoBid.PrintLog(string.Format("【{0}】完成:结束竞价", word.Keyword.Name));
                     autoBid.PrintDebugLog(string.Format("【{0}】爬虫页面出现问题:结束竞价{1}", word.Keyword.Name, CrawlerErrorDefine.OtherCrawlerErr));
                     autoBid.WordCompletedHandle(word);
                     break;
-                case "10002":
+                case CrawlerErrorDefine.InvalidArgument:
                     word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                     word.BidData.DetailInfoCode = DetailInfo.UnableExpected;
                     word.BidData.DetailInfoMsg = "Invaild Argument";
                     word.BidData.PositionType = -1;
-                    word.BidData.logs.Add(autoBid.BuiledLog(word, 12));
+                    word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.PositionFailed));
                     autoBid.PrintLog(string.Format("【{0}】完成:结束竞价", word.Keyword.Name));
-                    autoBid.PrintDebugLog(string.Format("【{0}】爬虫无效参数:结束竞价{1}、", word.Keyword.Name, "10002"));
+                    autoBid.PrintDebugLog(string.Format("【{0}】爬虫无效参数:结束竞价{1}、", word.Keyword.Name, CrawlerErrorDefine.InvalidArgument));
                     autoBid.WordCompletedHandle(word);
                     break;
-                case "10001":
+                case CrawlerErrorDefine.NullOrEmpty:
                     word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                     word.BidData.DetailInfoCode = DetailInfo.UnableExpected;
                     word.BidData.DetailInfoMsg = "Null or Empty";
                     word.BidData.PositionType = -1;
-                    word.BidData.logs.Add(autoBid.BuiledLog(word, 12));
+                    word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.PositionFailed));
                     autoBid.PrintLog(string.Format("【{0}】完成:结束竞价", word.Keyword.Name));
-                    autoBid.PrintDebugLog(string.Format("【{0}】爬虫页面为Null or Empty:结束竞价{1}", word.Keyword.Name, "10001"));
+                    autoBid.PrintDebugLog(string.Format("【{0}】爬虫页面为Null or Empty:结束竞价{1}", word.Keyword.Name, CrawlerErrorDefine.NullOrEmpty));
                     autoBid.WordCompletedHandle(word);
                     break;
                 default:
                     break;
             }
             word.BidData.Running = false;
-        } /// <summary>
+        }
+        /// <summary>
           /// 排名处理
           /// </summary>
           /// <param name="word"></param>
@@ -332,7 +333,7 @@ namespace VALNOTRA.AutoBid.Engine {
             word.BidData.CurrentPosition = item.AdPositionItem.Value.PostionType == PositionType.Right ? item.AdPositionItem.Value.Rank + 10 : item.AdPositionItem.Value.Rank;
 
             word.BidData.OriginalPositionType = word.BidData.OriginalPositionType >= 0 ? word.BidData.OriginalPositionType : word.BidData.PositionType;
-            word.BidData.OriginalPosition = word.BidData.OriginalPosition > 0 ? word.BidData.OriginalPosition : (word.BidData.PositionType == 3 ? word.BidData.CurrentPosition : word.BidData.CurrentPosition);
+            word.BidData.OriginalPosition = word.BidData.OriginalPosition > 0 ? word.BidData.OriginalPosition : word.BidData.CurrentPosition;
 
             word.BidData.DetailInfoCode = DetailInfo.Nomal;
             word.BidData.DetailInfoMsg = "";
@@ -367,8 +368,9 @@ namespace VALNOTRA.AutoBid.Engine {
                 word.PcOriginalPositionType = word.PcOriginalPositionType > 0 ? word.PcOriginalPositionType : word.BidData.PositionType;
                 word.PcOriginalPosition = word.PcOriginalPosition > 0 ? word.PcOriginalPosition : word.BidData.OriginalPosition;
             }
-            autoBid.PrintDebugLog($"【{word.Keyword.Name}】排名:{(word.BidData.PositionType == 1 ? "左" : word.BidData.PositionType == 2 ? "顶" : word.BidData.PositionType == 3 ? "右" : word.BidData.PositionType.ToString())}:{word.BidData.CurrentPosition}");
-        } /// <summary>
+            autoBid.PrintDebugLog($"【{word.Keyword.Name}】排名:{(word.BidData.PositionType == (int)PositionType.Left ? "左" : word.BidData.PositionType == (int)PositionType.Head ? "顶" : word.BidData.PositionType == (int)PositionType.Right ? "右" : word.BidData.PositionType.ToString())}:{word.BidData.CurrentPosition}");
+        }
+        /// <summary>
           /// 无展示
           /// </summary>
           /// <param name="word"></param>
@@ -403,10 +405,10 @@ namespace VALNOTRA.AutoBid.Engine {
 
             autoBid.PrintDebugLog($"【{word.Keyword.Name}】爬虫错误结束:解析返回item.AdPositionIte==null;无展示认为是很低的排名；直接去竞价");
             if (word.BidData.logs.Count < 1) {
-                int msp;
-                var max = autoBid.CeilingPriceOfNotDesiredPosition(out msp);
+                int desiredPosition;
+                var max = autoBid.CeilingPriceOfNotDesiredPosition(out desiredPosition);
                 word.BidData.NewBid = max;
-                word.BidData.MemoryDesiredPosition = msp;
+                word.BidData.MemoryDesiredPosition = desiredPosition;
                 word.BidData.MemoryMaxBid = word.BidData.NewBid;
                 word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;
                 autoBid.PrintDebugLog(string.Format("【{0}】无展示取值{1}:{2}", word.Name, word.BidData.OriginalBid, word.BidData.MemoryOriginalMaxBid));
@@ -420,7 +422,8 @@ namespace VALNOTRA.AutoBid.Engine {
             autoBid.WordChangedHandle(word);
             word.BidData.ApiNoShowTryTimes = 0;
             autoBid.autoBidStrategy.ComputingBid(word);
-        } /// <summary>
+        }
+        /// <summary>
           /// 爬虫搜索无效处理
           /// </summary>
           /// <param name="autoBid"></param>
@@ -432,33 +435,33 @@ namespace VALNOTRA.AutoBid.Engine {
                     || (word.Keyword.Status == WordStatus.InvalidSearch && autoBid.Task.BidDevice == BidDevice.PC)) {
                     //第一次搜索无效,不爬虫直接去竞价
                     if (word.BidData.logs.Count < 1) {
-                        int msp;
-                        var max = autoBid.CeilingPriceOfNotDesiredPosition(out msp);
+                        int desiredPosition;
+                        var max = autoBid.CeilingPriceOfNotDesiredPosition(out desiredPosition);
                         if (word.BidData.ReviewStatus == ReviewStatus.WaitingReview) {
                             autoBid.PrintLog(string.Format("【{0}】[复查]开始调整...", word.Keyword.Name));
                         }
                         else {
                             autoBid.PrintLog(string.Format("【{0}】开始调整... ", word.Keyword.Name));
-                            word.BidData.MemoryDesiredPosition = msp;
+                            word.BidData.MemoryDesiredPosition = desiredPosition;
                         }
                         autoBid.PrintDebugLog($"【{word.Keyword.Name}】{word.BidData.BidPric}");
 
                         word.BidData.MemoryMaxBid = max;
                         word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;
                         autoBid.PrintDebugLog(string.Format("【{0}】第一无效取值{1}:{2}", word.Name, word.BidData.OriginalBid, word.BidData.MemoryOriginalMaxBid));
-                        word.BidData.CurrentPosition = 99;
+                        word.BidData.CurrentPosition = PositionValue.NoShow;
                         var bidUnit = new BidUnit() {
                             WordId = word.KeywordId,
                             Price = Convert.ToDecimal(word.BidData.BidPric),
                             Position = word.BidData.CurrentPosition,
                             BeforeNextDomain = word.PcCompetitorDomain,
-                            MaxBid = Convert.ToDecimal(autoBid.CeilingPriceOfNotDesiredPosition(out msp)),
+                            MaxBid = Convert.ToDecimal(autoBid.CeilingPriceOfNotDesiredPosition(out desiredPosition)),
                             MinBid = Convert.ToDecimal(word.BidData.MemoryMinBid),
                             TargetPosition = word.BidData.MemoryDesiredPosition,
                             Precision = word.BidData.Precesion
                         };
                         if (word.BidData.CurrentPosition > 0) {
-                            word.BidData.CurrentPosition = word.BidData.CurrentPosition != 99 ? word.BidData.CurrentPosition : int.MaxValue;
+                            word.BidData.CurrentPosition = word.BidData.CurrentPosition != PositionValue.NoShow ? word.BidData.CurrentPosition : int.MaxValue;
                         }
                         else {
                             word.BidData.CurrentPosition = int.MaxValue;
@@ -477,7 +480,7 @@ namespace VALNOTRA.AutoBid.Engine {
                         if (word.BidData.BidPric == word.BidData.MemoryMaxBid && word.BidData.Status == AutoBidKeywordStatus.Succeeded) {
                             word.BidData.DetailInfoCode = DetailInfo.OverTheLimited;
                         }
-                        word.BidData.logs.Add(autoBid.BuiledLog(word, 8));
+                        word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.InvalidSearch));
                         autoBid.PrintDebugLog($"【{word.Keyword.Name}】搜索无效:不爬虫、直接去竞价");
                         autoBid.PrintDebugLog($"【{word.Keyword.Name}】NewPrice：{word.BidData.NewBid}");
                         autoBid.WordChangedHandle(word);
@@ -542,7 +545,7 @@ namespace VALNOTRA.AutoBid.Engine {
                     }
                     autoBid.PrintDebugLog($"【{word.Keyword.Name}】再一次搜索无效，有排名:结束竞价");
                     autoBid.PrintDebugLog($"【{word.Keyword.Name}】价格回滚：{word.BidData.NewBid}");
-                    word.BidData.logs.Add(autoBid.BuiledLog(word, 8));
+                    word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.InvalidSearch));
                     autoBid.autoBidUpload.WatingWords.Add(word);
                     return true;
                 }

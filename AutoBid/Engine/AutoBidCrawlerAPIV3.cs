@@ -60,18 +60,18 @@ namespace VALNOTRA.AutoBid.Engine
         /// <summary>
         /// 查询关键词排名（全部）
         /// </summary>
-        /// <param name="obj"></param>
-        private static void GetRankCompleted(ApiRankRequest obj, AutoBid autoBid, List<AutoBidKeyword> words)
+        /// <param name="request"></param>
+        private static void GetRankCompleted(ApiRankRequest request, AutoBid autoBid, List<AutoBidKeyword> words)
         {
             //剩余query量是否足够，不足则自动切换到爬虫方式查排名
-            if (obj.Result.LeftQuota < 100)
+            if (request.Result.LeftQuota < 100)
                 autoBid.IntoAPI3 = false;//动态切换为爬虫方式，用来抓取排名
-            if (obj.Result.Error != null || obj.Result.ApiAdResults == null)
+            if (request.Result.Error != null || request.Result.ApiAdResults == null)
             {
                 for (int i = 0; i < words.Count; i++)
                 {
                     var word = words[i];
-                    autoBid.PrintDebugLog(string.Format("【{0}】{1}_{2}", word.Keyword.Name, obj.Result.Error != null ? ("error:" + obj.Result.Error.ToString()) : "", obj.Result.ApiAdResults == null ? "result.ApiAdResults==null" : ""));
+                    autoBid.PrintDebugLog(string.Format("【{0}】{1}_{2}", word.Keyword.Name, request.Result.Error != null ? ("error:" + request.Result.Error.ToString()) : "", request.Result.ApiAdResults == null ? "result.ApiAdResults==null" : ""));
                     autoBid.PrintDebugLog(string.Format("【{0}】API错误进爬虫", word.Keyword.Name));
                 }
                 AutoBidCrawler.IntoCrawler(autoBid, words);
@@ -82,12 +82,12 @@ namespace VALNOTRA.AutoBid.Engine
             {
                 Interlocked.Decrement(ref autoBid.OneTaskAutoBidThreadsCount);
             }
-            var fs = autoBid.AccountData.IsSpecifiedDomains ? (autoBid.AccountData.UserSettingDomain ?? new string[0]).ToList() : (autoBid.AccountData.AccountDomains ?? new string[0]).Union(autoBid.AccountData.UserSettingDomain ?? new string[0]).ToList();
+            var domains = autoBid.AccountData.IsSpecifiedDomains ? (autoBid.AccountData.UserSettingDomain ?? new string[0]).ToList() : (autoBid.AccountData.AccountDomains ?? new string[0]).Union(autoBid.AccountData.UserSettingDomain ?? new string[0]).ToList();
             var groupDomain = autoBid.Task.GroupDomain != null ? autoBid.Task.GroupDomain.ToList() : new List<string>();
             for (int i = 0; i < words.Count; i++)
             {
                 AutoBidKeyword word = words[i];
-                var item = obj.Result.ApiAdResults.FirstOrDefault(r => r.Keyword.Equals(word.Name, StringComparison.InvariantCultureIgnoreCase));
+                var item = request.Result.ApiAdResults.FirstOrDefault(r => r.Keyword.Equals(word.Name, StringComparison.InvariantCultureIgnoreCase));
                 if (item == null)
                 {
                     autoBid.PrintDebugLog(string.Format("【{0}】apiResult==null", word.Keyword.Name));
@@ -100,7 +100,7 @@ namespace VALNOTRA.AutoBid.Engine
 
                 autoBid.PrintDebugLog(string.Format("【{0}】", word.Name) + word.BidData.BidPric);
 
-                CrawlerResultBase crawlerResult = GetCrawlerResult(item, fs, groupDomain, autoBid.AccountData.IsSpecifiedDomains ? Matchtype.Accurate : Matchtype.Extensive);
+                CrawlerResultBase crawlerResult = GetCrawlerResult(item, domains, groupDomain, autoBid.AccountData.IsSpecifiedDomains ? Matchtype.Accurate : Matchtype.Extensive);
 
                 if (crawlerResult == null || crawlerResult.AdPositionItem == null)
                 {
@@ -186,9 +186,9 @@ namespace VALNOTRA.AutoBid.Engine
         /// <param name="apiResult">api结果</param>
         /// <param name="DomainList"></param>
         /// <param name="GroupDomainList"></param>
-        /// <param name="macthType"></param>
+        /// <param name="matchType"></param>
         /// <returns></returns>
-        internal static CrawlerResultBase GetCrawlerResult(ApiAdResult apiResult, List<string> DomainList, List<string> GroupDomainList, Matchtype macthType)
+        internal static CrawlerResultBase GetCrawlerResult(ApiAdResult apiResult, List<string> DomainList, List<string> GroupDomainList, Matchtype matchType)
         {
             CrawlerResultBase crawlerResult = new BaiduCrawlerResult();
             //添加所有项
@@ -197,7 +197,7 @@ namespace VALNOTRA.AutoBid.Engine
             //如果存在指定网址
             if (DomainList != null && DomainList.Any())
             {
-                crawlerResult.AdPositionItem = GetMatchedItem(crawlerResult.AllAdItems, DomainList, macthType);
+                crawlerResult.AdPositionItem = GetMatchedItem(crawlerResult.AllAdItems, DomainList, matchType);
             }
 
             if (GroupDomainList != null && GroupDomainList.Any())
@@ -237,9 +237,9 @@ namespace VALNOTRA.AutoBid.Engine
         /// </summary>
         /// <param name="result"></param>
         /// <param name="DomainList"></param>
-        /// <param name="macthType"></param>
+        /// <param name="matchType"></param>
         /// <returns></returns>
-        private static AdPositionItem GetMatchedItem(List<AdInformation> result, List<string> DomainList, Matchtype macthType)
+        private static AdPositionItem GetMatchedItem(List<AdInformation> result, List<string> DomainList, Matchtype matchType)
         {
             AdPositionItem item = null;
 
@@ -251,7 +251,7 @@ namespace VALNOTRA.AutoBid.Engine
             })
             && DicSort.Keys.Contains(p.PostionType)).OrderBy(p => DicSort[p.PostionType]).ThenBy(p => p.Rank);
 
-            if (macthType == Matchtype.Extensive)
+            if (matchType == Matchtype.Extensive)
             {
                 if (!orderedItems.Any())
                 {
@@ -457,7 +457,7 @@ namespace VALNOTRA.AutoBid.Engine
             word.BidData.OriginalPositionType = word.BidData.OriginalPositionType >= 0 ? word.BidData.OriginalPositionType : word.BidData.PositionType;
 
             //原始排名 ,如果初始值是0，那么为当前值 word.BidData.CurrentPosition
-            word.BidData.OriginalPosition = word.BidData.OriginalPosition > 0 ? word.BidData.OriginalPosition : word.BidData.PositionType == 3 ? word.BidData.CurrentPosition : word.BidData.CurrentPosition;
+            word.BidData.OriginalPosition = word.BidData.OriginalPosition > 0 ? word.BidData.OriginalPosition : word.BidData.CurrentPosition;
             //更新明细
             word.BidData.DetailInfoCode = DetailInfo.Nomal;
             word.BidData.DetailInfoMsg = "";
@@ -497,7 +497,7 @@ namespace VALNOTRA.AutoBid.Engine
                 word.PcOriginalPosition = word.PcOriginalPosition > 0 ? word.PcOriginalPosition : word.BidData.OriginalPosition;
             }
 
-            autoBid.PrintDebugLog(string.Format("【{0}】排名:{1}:{2}", word.Keyword.Name, word.BidData.PositionType == 1 ? "左" : word.BidData.PositionType == 2 ? "顶" : word.BidData.PositionType == 3 ? "右" : word.BidData.PositionType.ToString(), word.BidData.CurrentPosition));
+            autoBid.PrintDebugLog(string.Format("【{0}】排名:{1}:{2}", word.Keyword.Name, word.BidData.PositionType == (int)PositionType.Left ? "左" : word.BidData.PositionType == (int)PositionType.Head ? "顶" : word.BidData.PositionType == (int)PositionType.Right ? "右" : word.BidData.PositionType.ToString(), word.BidData.CurrentPosition));
         }
 
         /// <summary>
@@ -522,7 +522,7 @@ namespace VALNOTRA.AutoBid.Engine
                     }
                     autoBid.PrintDebugLog(string.Format("【{0}】再一次搜索无效，有排名:结束竞价", word.Keyword.Name));
                     autoBid.PrintDebugLog(string.Format("【{0}】价格回滚：{1}", word.Keyword.Name, word.BidData.NewBid));
-                    word.BidData.logs.Add(autoBid.BuiledLog(word, 8));
+                    word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.InvalidSearch));
                     autoBid.autoBidUpload.WatingWords.Add(word);
                     return true;
                 }
@@ -543,7 +543,7 @@ namespace VALNOTRA.AutoBid.Engine
             word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;
             autoBid.PrintDebugLog(string.Format("【{0}】一步最高取值{1}:{2}", word.Name, word.BidData.OriginalBid, word.BidData.MemoryOriginalMaxBid));
 
-            word.BidData.logs.Add(autoBid.BuiledLog(word, 5));
+            word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.OneStepHighestPrice));
             autoBid.autoBidUpload.WatingWords.Add(word);
         }
 

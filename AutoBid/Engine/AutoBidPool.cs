@@ -44,7 +44,7 @@ namespace VALNOTRA.AutoBid.Engine
           
             if (CrawlerEquilibrium.MaxThread != CommonConfigManager.InternalConfig.BidCrawlerTotalEquilibrium)
             {
-                CrawlerEquilibrium.AllEquilibriumCount(CommonConfigManager.InternalConfig.BidCrawlerTotalEquilibrium);
+                CrawlerEquilibrium.SetEquilibriumCount(CommonConfigManager.InternalConfig.BidCrawlerTotalEquilibrium);
             }
            
             System.Threading.ThreadPool.QueueUserWorkItem(obj => {
@@ -63,7 +63,7 @@ namespace VALNOTRA.AutoBid.Engine
 
             if (CrawlerEquilibrium.MaxThread != CommonConfigManager.InternalConfig.BidCrawlerTotalEquilibrium)
             {
-                CrawlerEquilibrium.AllEquilibriumCount(CommonConfigManager.InternalConfig.BidCrawlerTotalEquilibrium);
+                CrawlerEquilibrium.SetEquilibriumCount(CommonConfigManager.InternalConfig.BidCrawlerTotalEquilibrium);
             }
             
             System.Threading.ThreadPool.QueueUserWorkItem(obj => {
@@ -86,17 +86,17 @@ namespace VALNOTRA.AutoBid.Engine
             lock (TaskPool)
             {
                 CrawlerEquilibrium.TaskCountIncrement();
-                if (TaskPool.TryGetValue(plan.Id, out AutoBid value))
+                if (TaskPool.TryGetValue(plan.Id, out _))
                 {
                     TaskPool.Remove(plan.Id);
                 }
                 AutoBid autoBid = new AutoBid();
                 lock (DicTaskStatus)
                 {
-                    bool ha = false;
-                    if (DicTaskStatus.TryGetValue(plan.Id, out ha))
+                    bool enabled = false;
+                    if (DicTaskStatus.TryGetValue(plan.Id, out enabled))
                     {
-                        if (!ha)
+                        if (!enabled)
                         {
                             foreach (var item in words)
                             {
@@ -132,7 +132,7 @@ namespace VALNOTRA.AutoBid.Engine
         public static void QuitBid(AutoBidTask autoBidTask)
         {
           
-            bool flag = false; 
+            bool inPool = false; 
             AutoBid autoBid = null;
             try
             {
@@ -140,10 +140,10 @@ namespace VALNOTRA.AutoBid.Engine
                 {
                     if (TaskPool.TryGetValue(autoBidTask.Id, out autoBid))
                     {
-                        flag = true;
+                        inPool = true;
                     }
                 }
-                if (flag)
+                if (inPool)
                 {
                     autoBid.Cancel(autoBidTask);
                 }
@@ -152,7 +152,7 @@ namespace VALNOTRA.AutoBid.Engine
             {
                 lock (TaskPool)
                 {
-                    if (flag)
+                    if (inPool)
                     {
                         TaskPool.Remove(autoBidTask.Id);
                     }

@@ -42,7 +42,7 @@ namespace VALNOTRA.AutoBid.Engine
                 word.BidData.Status = AutoBidKeywordStatus.Failed;
                 word.BidData.DetailInfoCode = DetailInfo.OverTheLimited;
                 word.BidData.DetailInfoMsg = "超最高限价";
-                word.BidData.logs.Add(autoBid.BuiledLog(word,13));
+                word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.OverTheLimited));
 
                 if ((autoBid.Task.BidDevice == BidDevice.Mobile
                     ? word.Keyword.Price.PCToMobile(word.Keyword.MPriceFactor)
@@ -117,7 +117,7 @@ namespace VALNOTRA.AutoBid.Engine
                 word.BidData.DetailInfoCode = DetailInfo.OverTheMinLimited;
                 word.BidData.DetailInfoMsg = "超最低限价";
                 word.BidData.NewBid = word.BidData.BidPric;
-                word.BidData.logs.Add(autoBid.BuiledLog(word,14));
+                word.BidData.logs.Add(autoBid.BuiledLog(word, (int)LogStatus.OverTheMinLimited));
                 autoBid.PrintDebugLog(string.Format("【{0}】完成：超低限价:结束竞价", word.Keyword.Name));
                 autoBid.autoBidUpload.WatingWords.Add(word);
                 autoBid.WordCompletedHandle(word);

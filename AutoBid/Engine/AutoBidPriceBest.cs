@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common_VALNOTRA = VALNOTRA.Common;
 using KeywordModel = VALNOTRA.Autobid.Common.KeywordModel;
 namespace VALNOTRA.AutoBid.Engine
 {
@@ -12,7 +11,7 @@ namespace VALNOTRA.AutoBid.Engine
         ///  key=wordId,value=历史出价和排名记录
         /// </summary>
         Dictionary<long, List<BidUnit>> HistoryBid = new Dictionary<long, List<BidUnit>>();
-        Dictionary<long, List<BidUnit>> HistoryBid2 = new Dictionary<long, List<BidUnit>>();
+        Dictionary<long, List<BidUnit>> FullHistoryBid = new Dictionary<long, List<BidUnit>>();
         Random random = new Random(DateTime.Now.Millisecond);
         static decimal RandomPercent = 0.5M;
         static decimal RandomMaxValue = 1;
@@ -21,7 +20,7 @@ namespace VALNOTRA.AutoBid.Engine
         ///  信息收集失败次数,加载关键词时队列最后是MaxBid点，所以只有2个数据，如果超过3个数据还是没收集到更小点，就失败
         /// </summary>
         Dictionary<long, int> FailCount = new Dictionary<long, int>();
-        object HistoryBid2Lock = new object();
+        object HistoryBidLock = new object();
 
          
         #region  获取最优出价的方法
@@ -38,21 +37,21 @@ namespace VALNOTRA.AutoBid.Engine
             unit.MinBid = decimal.Round(unit.MinBid, 2);
             #endregion
             #region 添加历史记录
-            List<BidUnit> lstHistoryBid2 = null;
-            lock (HistoryBid2Lock)
+            List<BidUnit> lstFullHistoryBid = null;
+            lock (HistoryBidLock)
             {
-                if (HistoryBid2.TryGetValue(unit.WordId, out lstHistoryBid2))
+                if (FullHistoryBid.TryGetValue(unit.WordId, out lstFullHistoryBid))
                 {
-                    lstHistoryBid2.Add(unit);//记录历史
+                    lstFullHistoryBid.Add(unit);//记录历史
                 }
                 else
                 {
-                    lstHistoryBid2 = new List<BidUnit>() { unit };
-                    HistoryBid2.Add(unit.WordId, lstHistoryBid2);
+                    lstFullHistoryBid = new List<BidUnit>() { unit };
+                    FullHistoryBid.Add(unit.WordId, lstFullHistoryBid);
                 }
             }
             #endregion
-            lock (HistoryBid2Lock) return SearchBestPrice(unit);
+            lock (HistoryBidLock) return SearchBestPrice(unit);
 
         }
         /// <summary>
@@ -63,13 +62,12 @@ namespace VALNOTRA.AutoBid.Engine
         {
             #region 初始化
             var tempRandomPercent = unit.Precision * RandomPercent;
-            decimal dif = tempRandomPercent > RandomMaxValue ? RandomMaxValue : tempRandomPercent;
-            var dif2 = (int)(dif * LargerTimes);
-            var start = -dif2;
-            int percent1 = random.Next(start, dif2);
-            decimal addValue = (decimal)percent1 / (decimal)LargerTimes;
-            PriceBestResult inc = new PriceBestResult();
-            if (HistoryBid.TryGetValue(unit.WordId, out var itemHistory))
+            decimal maxOffset = tempRandomPercent > RandomMaxValue ? RandomMaxValue : tempRandomPercent;
+            var maxOffsetScaled = (int)(maxOffset * LargerTimes);
+            int offsetScaled = random.Next(-maxOffsetScaled, maxOffsetScaled);
+            decimal randomOffset = (decimal)offsetScaled / LargerTimes;
+            PriceBestResult result = new PriceBestResult();
+            if (HistoryBid.TryGetValue(unit.WordId, out _))
             {
                 #region 老关键词
                 #region 第一条新数据处理
@@ -82,18 +80,18 @@ namespace VALNOTRA.AutoBid.Engine
                     //新加入的是MaxBid  
                     if ((unit.Price >= unit.MaxBid && unit.Position > unit.TargetPosition) || (lastUnit.Price >= unit.MaxBid && lastUnit.Position > lastUnit.TargetPosition) || (unit.Price > unit.MaxBid))
                     {
-                        inc.SuggestResult = Suggest.Fail;
-                        inc.Error = KeywordModel.DetailInfo.OverTheLimited;
+                        result.SuggestResult = Suggest.Fail;
+                        result.Error = KeywordModel.DetailInfo.OverTheLimited;
                         //获取最后出价
-                        inc.Price = HistoryBid2[unit.WordId].First().Price;
+                        result.Price = FullHistoryBid[unit.WordId].First().Price;
                         //获取最后排名
-                        inc.Position = HistoryBid2[unit.WordId].First().Position;
+                        result.Position = FullHistoryBid[unit.WordId].First().Position;
                         //新加，下一位排名点击量
-                        inc.BeforeNextDomain = HistoryBid2[unit.WordId].First().BeforeNextDomain;
+                        result.BeforeNextDomain = FullHistoryBid[unit.WordId].First().BeforeNextDomain;
                         HistoryBid.Remove(unit.WordId);
-                        HistoryBid2.Remove(unit.WordId);
+                        FullHistoryBid.Remove(unit.WordId);
                         FailCount.Remove(unit.WordId);
-                        return inc;
+                        return result;
                     }
                     //后面调整逻辑继续找最优出价
                     else
@@ -108,18 +106,18 @@ namespace VALNOTRA.AutoBid.Engine
                 {
                     if (FailCount[unit.WordId] >= 3)
                     {
-                        inc.SuggestResult = Suggest.Fail;
-                        inc.Error = KeywordModel.DetailInfo.KeywordPositionUnstable;
+                        result.SuggestResult = Suggest.Fail;
+                        result.Error = KeywordModel.DetailInfo.KeywordPositionUnstable;
                         //获取最后出价
-                        inc.Price = HistoryBid2[unit.WordId].First().Price;
+                        result.Price = FullHistoryBid[unit.WordId].First().Price;
                         //获取最后排名
-                        inc.Position = HistoryBid2[unit.WordId].First().Position;
+                        result.Position = FullHistoryBid[unit.WordId].First().Position;
                         //新加，下一位排名点击量
-                        inc.BeforeNextDomain = HistoryBid2[unit.WordId].First().BeforeNextDomain;
+                        result.BeforeNextDomain = FullHistoryBid[unit.WordId].First().BeforeNextDomain;
                         HistoryBid.Remove(unit.WordId);
-                        HistoryBid2.Remove(unit.WordId);
+                        FullHistoryBid.Remove(unit.WordId);
                         FailCount.Remove(unit.WordId);
-                        return inc;
+                        return result;
 
                     }
                     else
@@ -142,18 +140,18 @@ namespace VALNOTRA.AutoBid.Engine
                 FailCount.Add(unit.WordId, 0);
                 if (unit.Price == unit.MaxBid && unit.Position > unit.TargetPosition)
                 {
-                    inc.SuggestResult = Suggest.Fail;
-                    inc.Error = KeywordModel.DetailInfo.OverTheLimited;
+                    result.SuggestResult = Suggest.Fail;
+                    result.Error = KeywordModel.DetailInfo.OverTheLimited;
                     //获取最后出价
-                    inc.Price = HistoryBid2[unit.WordId].First().Price;
+                    result.Price = FullHistoryBid[unit.WordId].First().Price;
                     //获取最后排名
-                    inc.Position = HistoryBid2[unit.WordId].First().Position;
+                    result.Position = FullHistoryBid[unit.WordId].First().Position;
                     //新加，下一位排名点击量
-                    inc.BeforeNextDomain = HistoryBid2[unit.WordId].First().BeforeNextDomain;
+                    result.BeforeNextDomain = FullHistoryBid[unit.WordId].First().BeforeNextDomain;
                     HistoryBid.Remove(unit.WordId);
-                    HistoryBid2.Remove(unit.WordId);
+                    FullHistoryBid.Remove(unit.WordId);
                     FailCount.Remove(unit.WordId);
-                    return inc;
+                    return result;
                 }
                 #endregion
             }
@@ -163,82 +161,81 @@ namespace VALNOTRA.AutoBid.Engine
 
             if (HistoryBid[unit.WordId].All(i => i.Position > i.TargetPosition))
             {
-                if (HistoryBid2[unit.WordId].All(i => i.Position == int.MaxValue))//只有两条极端记录，清除首个极端记录
+                if (FullHistoryBid[unit.WordId].All(i => i.Position == int.MaxValue))//只有两条极端记录，清除首个极端记录
                 {
                     HistoryBid[unit.WordId].RemoveRange(1, HistoryBid[unit.WordId].Count - 1);
                 }
-                inc.SuggestResult = Suggest.Continue;
-                inc.Price = unit.MaxBid;
-                return inc;
+                result.SuggestResult = Suggest.Continue;
+                result.Price = unit.MaxBid;
+                return result;
             }
             //获取满足排名的最小值
-            var may = HistoryBid[unit.WordId].Where(i => i.Position <= i.TargetPosition).Aggregate((a, b) => a.Price < b.Price ? a : b);
+            var cheapestHit = HistoryBid[unit.WordId].Where(i => i.Position <= i.TargetPosition).Aggregate((a, b) => a.Price < b.Price ? a : b);
             //获取未满足排名且已经被试验过的出价中最大的值
-            var minPrice = HistoryBid[unit.WordId]
+            var maxMissedPrice = HistoryBid[unit.WordId]
                 .Where(i => i.Position > i.TargetPosition)
                 .Max(i => i.Price);
             //判断是否找到最优出价
-            if (HistoryBid[unit.WordId].Where(i => i.Position <= i.TargetPosition).Aggregate((a, b) => a.Price < b.Price ? a : b).Price - minPrice <= last.Precision)
+            if (cheapestHit.Price - maxMissedPrice <= last.Precision)
             {
-                var may2 = HistoryBid[unit.WordId].Where(i => i.Position <= i.TargetPosition).Aggregate((a, b) => a.Price < b.Price ? a : b);
-                if (may2.Price > last.MaxBid)
+                if (cheapestHit.Price > last.MaxBid)
                 {
-                    inc.SuggestResult = Suggest.Continue;
-                    inc.Price = last.MaxBid;
-                    return inc;
+                    result.SuggestResult = Suggest.Continue;
+                    result.Price = last.MaxBid;
+                    return result;
 
                 }
                 else
                 {
-                    inc.SuggestResult = Suggest.Succeed;
-                    inc.Price = Math.Round(may2.Price, 2, MidpointRounding.AwayFromZero);
+                    result.SuggestResult = Suggest.Succeed;
+                    result.Price = Math.Round(cheapestHit.Price, 2, MidpointRounding.AwayFromZero);
                     //获取最后排名,因为找到价格为最优以后，下次加入的唯一记录就是比最优出价大且接近的，排名取最后加入的一条数据的点击
-                    inc.Position = HistoryBid2[unit.WordId].Last(i => i.Price == may2.Price).Position;
+                    result.Position = FullHistoryBid[unit.WordId].Last(i => i.Price == cheapestHit.Price).Position;
 
                     //新加，下一位排名点击量
-                    inc.BeforeNextDomain = HistoryBid2[unit.WordId].Last(i => i.Price == may2.Price).BeforeNextDomain;
+                    result.BeforeNextDomain = FullHistoryBid[unit.WordId].Last(i => i.Price == cheapestHit.Price).BeforeNextDomain;
                     HistoryBid.Remove(unit.WordId);
-                    HistoryBid2.Remove(unit.WordId);
+                    FullHistoryBid.Remove(unit.WordId);
                     FailCount.Remove(unit.WordId);
-                    return inc;
+                    return result;
                 }
             }
             else
             {//继续买
-                inc.SuggestResult = Suggest.Continue;
+                result.SuggestResult = Suggest.Continue;
                 //如果最后得出的出价为minbid，并且对应为最后的排名为目标排名，那么就算低于precision，不用再调节了          
                 if (last.Price<=last.MinBid&&last.Position<=last.TargetPosition)
                 {
-                    inc.SuggestResult = Suggest.Succeed;
-                    inc.Error = KeywordModel.DetailInfo.OverTheMinLimited;
-                    inc.Price = last.Price;
+                    result.SuggestResult = Suggest.Succeed;
+                    result.Error = KeywordModel.DetailInfo.OverTheMinLimited;
+                    result.Price = last.Price;
                     //获取最后排名
-                    inc.Position = HistoryBid2[unit.WordId].Last().Position;
+                    result.Position = FullHistoryBid[unit.WordId].Last().Position;
                     //新加，下一位排名点击量
-                    inc.BeforeNextDomain = HistoryBid2[unit.WordId].Last().BeforeNextDomain;
+                    result.BeforeNextDomain = FullHistoryBid[unit.WordId].Last().BeforeNextDomain;
                     HistoryBid.Remove(unit.WordId);
-                    HistoryBid2.Remove(unit.WordId);
+                    FullHistoryBid.Remove(unit.WordId);
                     FailCount.Remove(unit.WordId);
-                    return inc;
+                    return result;
                 }
                 else
                 {
-                    inc.Price = HistoryBid2[unit.WordId].Count > 1 ? Math.Round(Math.Min(Math.Max((may.Price + minPrice) / 2 + addValue, last.MinBid), last.MaxBid), 2, MidpointRounding.AwayFromZero) : Math.Round(Math.Min(Math.Max(Math.Min(last.Price * 0.9M + addValue, last.Price - last.Precision + addValue), last.MinBid), last.MaxBid), 2, MidpointRounding.AwayFromZero);
+                    result.Price = FullHistoryBid[unit.WordId].Count > 1 ? Math.Round(Math.Min(Math.Max((cheapestHit.Price + maxMissedPrice) / 2 + randomOffset, last.MinBid), last.MaxBid), 2, MidpointRounding.AwayFromZero) : Math.Round(Math.Min(Math.Max(Math.Min(last.Price * 0.9M + randomOffset, last.Price - last.Precision + randomOffset), last.MinBid), last.MaxBid), 2, MidpointRounding.AwayFromZero);
                 }
                 
             }
-            return inc;
+            return result;
         }
         /// <summary>
         /// 删除列表里的历史记录
         /// </summary>
         internal void Remove(long wordId)
         {
-            lock (HistoryBid2Lock)
+            lock (HistoryBidLock)
             {
-                if (HistoryBid2.Keys.Contains(wordId))
+                if (FullHistoryBid.Keys.Contains(wordId))
                 {
-                    HistoryBid2.Remove(wordId);
+                    FullHistoryBid.Remove(wordId);
                 }
                 if (HistoryBid.Keys.Contains(wordId))
                 {

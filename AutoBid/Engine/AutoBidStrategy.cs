@@ -25,9 +25,9 @@ namespace VALNOTRA.AutoBid.Engine
         Dictionary<long, int> optimal = new Dictionary<long, int>();
 
         /// <summary>
-        /// 已经达到意向排名关键词ID。
+        /// 已检查过是否达到意向排名的关键词ID。
         /// </summary>
-        private List<long> alreadyTo = new List<long>();
+        private List<long> checkedWordIds = new List<long>();
 
         /// <summary>
         /// 自动竞价策略构造函数。
@@ -52,7 +52,7 @@ namespace VALNOTRA.AutoBid.Engine
 
                 if (VALNOTRA.Autobid.Common.Common.CommonConfigManager.InternalConfig.BidCheckTheReverse == 1 && word.BidData.logs.Count > 0 && TheReverseHandle(word))
                 {
-                    tlog.Status = 7;
+                    tlog.Status = (int)LogStatus.TheRevers;
                     word.BidData.logs.Add(tlog);
                     this.autoBid.PrintDebugLog(string.Format("【{0}】完成：逆向词结束竞价", word.Keyword.Name));
                     return;
@@ -65,7 +65,7 @@ namespace VALNOTRA.AutoBid.Engine
                     word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                     word.BidData.NewBid = word.BidData.BidPric;
                     word.BidData.Running = false;
-                    tlog.Status = 33;
+                    tlog.Status = (int)LogStatus.Ignore;
                     word.BidData.logs.Add(tlog);
                     this.autoBid.PrintDebugLog(string.Format("【{0}】完成：忽略达到", word.Keyword.Name));
                     this.autoBid.WordCompletedHandle(word);
@@ -80,7 +80,7 @@ namespace VALNOTRA.AutoBid.Engine
                 }
 
                 //如果上一次竞价最低价成功，则进行第二次二分法计算价格
-                var log = word.BidData.logs.Where(l => l.Price == word.BidData.NendSecondComputeLastPric && word.BidData.NendSecondComputeLastPric != -1 && l.Status == 2).FirstOrDefault();
+                var log = word.BidData.logs.Where(l => l.Price == word.BidData.NendSecondComputeLastPric && word.BidData.NendSecondComputeLastPric != -1 && l.Status == (int)LogStatus.Bidding).FirstOrDefault();
                 if (word.BidData.NendSecondCompute && log != null)
                 {
                     word.BidData.NendSecondCompute = false;
@@ -93,7 +93,7 @@ namespace VALNOTRA.AutoBid.Engine
                         word.BidData.DetailInfoMsg = "逆向词";
                         word.BidData.Running = false;
                         tlog.NewBid = word.BidData.NewBid;
-                        tlog.Status = 7;
+                        tlog.Status = (int)LogStatus.TheRevers;
                         word.BidData.logs.Add(tlog);
                         this.autoBid.autoBidUpload.WatingWords.Add(word);
                         this.autoBid.WordCompletedHandle(word);
@@ -219,7 +219,7 @@ namespace VALNOTRA.AutoBid.Engine
                 Precision = word.BidData.Precesion
             };
             if (word.BidData.CurrentPosition > 0)
-                word.BidData.CurrentPosition = word.BidData.CurrentPosition == 99 ? int.MaxValue : word.BidData.CurrentPosition;
+                word.BidData.CurrentPosition = word.BidData.CurrentPosition == PositionValue.NoShow ? int.MaxValue : word.BidData.CurrentPosition;
             else
                 word.BidData.CurrentPosition = int.MaxValue;
 
@@ -398,7 +398,7 @@ namespace VALNOTRA.AutoBid.Engine
                                     }
                                     else
                                     {
-                                        word.BidData.CurrentPosition = 99;
+                                        word.BidData.CurrentPosition = PositionValue.NoShow;
                                         word.BidData.Status = AutoBidKeywordStatus.Failed;
                                         word.BidData.NewBid = word.BidData.OriginalBid > word.BidData.MemoryMaxBid ? word.BidData.MemoryMaxBid : word.BidData.OriginalBid;
                                         word.BidData.DetailInfoCode = DetailInfo.NoImpression;
@@ -409,7 +409,7 @@ namespace VALNOTRA.AutoBid.Engine
                                 {
                                     word.BidData.Status = AutoBidKeywordStatus.Failed;
                                     word.BidData.NewBid = word.BidData.OriginalBid > word.BidData.MemoryMaxBid ? word.BidData.MemoryMaxBid : word.BidData.OriginalBid;
-                                    word.BidData.CurrentPosition = 99;
+                                    word.BidData.CurrentPosition = PositionValue.NoShow;
                                     word.BidData.DetailInfoCode = DetailInfo.NoImpression;
                                     word.BidData.DetailInfoMsg = "No Impression";
                                 }
@@ -419,7 +419,7 @@ namespace VALNOTRA.AutoBid.Engine
                             if (autoBidTask.StrategyOverlimitedPrice == StrategyOverlimitedPrice.OptimalRank && exceedPrice)
                             {
                                 word.BidData.NewBid = word.BidData.OriginalBid > word.BidData.MemoryMaxBid ? word.BidData.MemoryMaxBid : word.BidData.OriginalBid;
-                                word.BidData.CurrentPosition = 99;
+                                word.BidData.CurrentPosition = PositionValue.NoShow;
                                 word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                                 word.BidData.DetailInfoCode = DetailInfo.SuggestRank;
                                 word.BidData.DetailInfoMsg = "";
@@ -427,7 +427,7 @@ namespace VALNOTRA.AutoBid.Engine
                                 return;
                             }
 
-                            if (word.BidData.CurrentPosition != 99 && word.BidData.CurrentPosition <= word.BidData.MemoryDesiredPosition)
+                            if (word.BidData.CurrentPosition != PositionValue.NoShow && word.BidData.CurrentPosition <= word.BidData.MemoryDesiredPosition)
                             {
                                 word.BidData.Status = AutoBidKeywordStatus.Succeeded;
                                 word.BidData.DetailInfoCode = DetailInfo.Nomal;
@@ -459,7 +459,7 @@ namespace VALNOTRA.AutoBid.Engine
                             }
 
                             word.BidData.Status = AutoBidKeywordStatus.Failed;
-                            word.BidData.DetailInfoCode = word.BidData.CurrentPosition == 99 ? (word.BidData.DetailInfoCode == DetailInfo.PlanBudgetOut ? DetailInfo.PlanBudgetOut : DetailInfo.NoImpression) : DetailInfo.OverTheLimited;
+                            word.BidData.DetailInfoCode = word.BidData.CurrentPosition == PositionValue.NoShow ? (word.BidData.DetailInfoCode == DetailInfo.PlanBudgetOut ? DetailInfo.PlanBudgetOut : DetailInfo.NoImpression) : DetailInfo.OverTheLimited;
                             word.BidData.DetailInfoMsg = "超限价";
                             this.autoBid.WordCompletedHandle(word);
                             return;
@@ -488,17 +488,17 @@ namespace VALNOTRA.AutoBid.Engine
         /// <returns>已达意向排名结果。</returns>
         private bool AlreadyToDesiredPositionHandle(AutoBidKeyword word, AutoBidTask autoBidTask)
         {
-            if (alreadyTo.Count == 0)
+            if (checkedWordIds.Count == 0)
             {
-                alreadyTo.Add(word.KeywordId);
+                checkedWordIds.Add(word.KeywordId);
             }
             else
             {
-                if (alreadyTo.Exists(k => k == word.KeywordId))
+                if (checkedWordIds.Exists(k => k == word.KeywordId))
                 {
                     return false;
                 }
-                alreadyTo.Add(word.KeywordId);
+                checkedWordIds.Add(word.KeywordId);
             }
 
             switch (autoBidTask.StrategyReachedPosition) //意向排名
@@ -549,12 +549,12 @@ namespace VALNOTRA.AutoBid.Engine
                 return false;
             }
 
-            if (word.BidData.CurrentPosition == 99 && lastLog.CurrentPosition == 99)
+            if (word.BidData.CurrentPosition == PositionValue.NoShow && lastLog.CurrentPosition == PositionValue.NoShow)
             {
                 isReverse = false;
             }
-            else if (word.BidData.CurrentPosition == 99 && lastLog.CurrentPosition > -1 && lastLog.CurrentPosition < 91 && word.BidData.BidPric > lastLog.Price || //出价小于上次价格&&上次排名不为99&&本次为99
-                        word.BidData.CurrentPosition > -1 && word.BidData.CurrentPosition < 91 && lastLog.CurrentPosition == 99 && word.BidData.BidPric < lastLog.Price)
+            else if (word.BidData.CurrentPosition == PositionValue.NoShow && lastLog.CurrentPosition > -1 && lastLog.CurrentPosition < 91 && word.BidData.BidPric > lastLog.Price || //出价小于上次价格&&上次排名不为99&&本次为99
+                        word.BidData.CurrentPosition > -1 && word.BidData.CurrentPosition < 91 && lastLog.CurrentPosition == PositionValue.NoShow && word.BidData.BidPric < lastLog.Price)
             {
                 isReverse = true;
             }
@@ -577,7 +577,7 @@ namespace VALNOTRA.AutoBid.Engine
                 word.BidData.DetailInfoCode = DetailInfo.TheReverse;
                 word.BidData.DetailInfoMsg = "逆向词";
                 this.autoBid.BackOrginalPrice(word);
-                word.BidData.logs.Add(this.autoBid.BuiledLog(word, 7));
+                word.BidData.logs.Add(this.autoBid.BuiledLog(word, (int)LogStatus.TheRevers));
                 this.autoBid.autoBidUpload.WatingWords.Add(word);
                 this.autoBid.WordCompletedHandle(word);
                 return true;

@@ -48,24 +48,24 @@ namespace VALNOTRA.AutoBid.Engine
         /// <summary>
         /// 上传线程执行方法
         /// </summary>
-        private void ThreadMethod(object n)
+        private void ThreadMethod(object threadName)
         {
             while (this.upload != null)
             {
                 try
                 {
-                    List<AutoBidKeyword> ThreadWaitingWordList = GetUploadWords();
-                    if (ThreadWaitingWordList.Count == 0)
+                    List<AutoBidKeyword> threadWaitingWordList = GetUploadWords();
+                    if (threadWaitingWordList.Count == 0)
                     {
-                        autoBid.PrintDebugLog(n.ToString() + "【--】" + "无上传词");
+                        autoBid.PrintDebugLog(threadName.ToString() + "【--】" + "无上传词");
                         Thread.Sleep(2000);
                         continue;
                     }
-                    foreach (var word in ThreadWaitingWordList)
+                    foreach (var word in threadWaitingWordList)
                     {
-                        autoBid.PrintDebugLog(n.ToString() + "【" + word.Keyword.Name + "】" + "有上传词"+word.Keyword.ID);
+                        autoBid.PrintDebugLog(threadName.ToString() + "【" + word.Keyword.Name + "】" + "有上传词"+word.Keyword.ID);
                     }
-                  UploadHandle(ThreadWaitingWordList);
+                  UploadHandle(threadWaitingWordList);
                   Thread.Sleep(300);
                 }
                 catch (Exception e) {
@@ -109,10 +109,10 @@ namespace VALNOTRA.AutoBid.Engine
             List<long> errorIdList = new List<long>();
             int uploadRetryTimes = 1;
             IEnumerable<AutoBidKeyword> uploadList= threadWaitingWordList;
-            Exception hasErro=null;
+            Exception lastError=null;
             while (uploadRetryTimes <= AjaxUploadRetryTimes)
             {
-                hasErro = null;
+                lastError = null;
                 try
                 {
                     foreach (var word in uploadList)
@@ -142,11 +142,11 @@ namespace VALNOTRA.AutoBid.Engine
                 catch (Exception e)
                 {
                     LogHandlerService.DefaultLogger.WriteLog(e);
-                    hasErro = e;
+                    lastError = e;
                 }
             }
 
-            if (hasErro != null)
+            if (lastError != null)
             {
                 errorIdList = uploadList.Select(w => { return w.KeywordId; }).ToList();    
             }
@@ -195,7 +195,7 @@ namespace VALNOTRA.AutoBid.Engine
                     word.PcCompetitorDomain = preLog.BeforeNextDomain;
                     word.PcAdDistribution = this.autoBid.Task.BidDevice == BidDevice.PC ? preLog.PcAdDistribution : preLog.MobiAdDistribution;
                 }
-                word.BidData.logs.Add(this.autoBid.BuiledLog(word, 6));
+                word.BidData.logs.Add(this.autoBid.BuiledLog(word, (int)LogStatus.PriceProtection));
                 return true;
             }
             return false;
@@ -216,9 +216,7 @@ namespace VALNOTRA.AutoBid.Engine
                 {
                     var words = keywords.ToDictionary(p => p.KeywordId, p =>
                           Convert.ToSingle(Math.Round(Convert.ToDecimal(this.autoBid.Task.BidDevice == BidDevice.Mobile ? PriceConversion.MobileToPC(p.BidData.NewBid, p.Keyword.MPriceFactor) : p.BidData.NewBid), 2, MidpointRounding.AwayFromZero)));
-                    var uploadResult = this.autoBid.taskBll.UploadPrice(this.autoBid.AccountData, cookie.Cookie, words, out errorIdList);
-                   
-                    return uploadResult;
+                    return this.autoBid.taskBll.UploadPrice(this.autoBid.AccountData, cookie.Cookie, words, out errorIdList);
                 }
                 catch (Exception e)
                 {
@@ -260,7 +258,7 @@ namespace VALNOTRA.AutoBid.Engine
                             word.BidData.Status = AutoBidKeywordStatus.Failed;
                             word.BidData.DetailInfoCode = DetailInfo.UploadFailed;
                             word.BidData.Running = false;
-                            word.BidData.logs.Add(this.autoBid.BuiledLog(word, 15));
+                            word.BidData.logs.Add(this.autoBid.BuiledLog(word, (int)LogStatus.UploadFailed));
                             this.autoBid.WordCompletedHandle(word);
                         }
                         else
@@ -354,7 +352,7 @@ namespace VALNOTRA.AutoBid.Engine
         /// <returns>是否存在</returns>
         private static bool ExistEffectiveOfferPricehHandle(AutoBid autoBid, AutoBidKeyword word)
         {
-            var existOfferPrice = word.BidData.logs.Where(l => Math.Abs(l.Price - word.BidData.NewBid) < 0.02 && l.Status == 2).LastOrDefault();
+            var existOfferPrice = word.BidData.logs.Where(l => Math.Abs(l.Price - word.BidData.NewBid) < 0.02 && l.Status == (int)LogStatus.Bidding).LastOrDefault();
             if (existOfferPrice != null)//价格已存在，不需要再次生成出价时间
             {
                 return true;

@@ -8,14 +8,14 @@ namespace VALNOTRA.AutoBid.Engine
         private static int TaskCount = 0;
         private static int ConcurrentWordCount = 0;
         private static int EquilibriumCount = 50;
-        private static object lo = new object();
+        private static object syncRoot = new object();
 
         /// <summary>
         /// 任务数量加一
         /// </summary>
         public static void TaskCountIncrement()
         {
-            lock (lo)
+            lock (syncRoot)
             {
                 if (TaskCount <0)
                 {
@@ -30,7 +30,7 @@ namespace VALNOTRA.AutoBid.Engine
         /// </summary>
         public static void TaskCountDecrement()
         {
-            lock (lo)
+            lock (syncRoot)
             {
                 if (TaskCount <=0)
                 {
@@ -53,7 +53,7 @@ namespace VALNOTRA.AutoBid.Engine
         /// </summary>
         private static void Equilibrium()
         {
-            lock (lo)
+            lock (syncRoot)
             {
                 if (TaskCount > EquilibriumCount)
                 {
@@ -75,7 +75,7 @@ namespace VALNOTRA.AutoBid.Engine
 
         }
 
-        public static void AllEquilibriumCount(int count)
+        public static void SetEquilibriumCount(int count)
         {
             EquilibriumCount = count;
         }

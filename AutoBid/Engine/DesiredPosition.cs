@@ -28,14 +28,14 @@ namespace VALNOTRA.AutoBid.Engine
             
             if (word.BidData.MemoryDesiredPosition == 0)
             {
-                if (autoBid.Task.LeftDesiredPosition != 0 && word.BidData.PositionType == 1)
+                if (autoBid.Task.LeftDesiredPosition != 0 && word.BidData.PositionType == (int)CrawlerComm.PositionType.Left)
                 {
                     word.BidData.MemoryDesiredPosition = autoBid.Task.LeftDesiredPosition;
                     word.BidData.MemoryMaxBid = autoBid.Task.LeftMaxBid;
                     word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;
 
                 }
-                else if (autoBid.Task.TopDesiredPosition != 0 && word.BidData.PositionType == 2)
+                else if (autoBid.Task.TopDesiredPosition != 0 && word.BidData.PositionType == (int)CrawlerComm.PositionType.Head)
                 {
                     word.BidData.MemoryDesiredPosition = autoBid.Task.TopDesiredPosition;
                     word.BidData.MemoryMaxBid = autoBid.Task.TopMaxBid;
@@ -72,7 +72,7 @@ namespace VALNOTRA.AutoBid.Engine
                 int pos;
                 if (autoBid.Task.LeftDesiredPosition != 0 || autoBid.Task.TopDesiredPosition != 0)
                 {
-                    pos = word.BidData.PositionType == 2 && autoBid.Task.TopDesiredPosition != 0
+                    pos = word.BidData.PositionType == (int)CrawlerComm.PositionType.Head && autoBid.Task.TopDesiredPosition != 0
                         ? autoBid.Task.TopDesiredPosition
                         : autoBid.Task.LeftDesiredPosition == 0
                             ? autoBid.Task.TopDesiredPosition
@@ -102,14 +102,14 @@ namespace VALNOTRA.AutoBid.Engine
                 }
             }
 
-            if (autoBid.Task.LeftDesiredPosition != 0 && word.BidData.PositionType == 1)
+            if (autoBid.Task.LeftDesiredPosition != 0 && word.BidData.PositionType == (int)CrawlerComm.PositionType.Left)
             {
                 word.BidData.MemoryMaxBid = autoBid.Task.LeftMaxBid;
                 word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;
 
                 autoBid.PrintDebugLog(string.Format("【{0}】集团取值{1}:{2}", word.Name, word.BidData.OriginalBid, word.BidData.MemoryOriginalMaxBid));
             }
-            else if (autoBid.Task.TopDesiredPosition != 0 && word.BidData.PositionType == 2)
+            else if (autoBid.Task.TopDesiredPosition != 0 && word.BidData.PositionType == (int)CrawlerComm.PositionType.Head)
             {
                 word.BidData.MemoryMaxBid = autoBid.Task.TopMaxBid;
                 word.BidData.MemoryOriginalMaxBid = word.BidData.MemoryMaxBid;

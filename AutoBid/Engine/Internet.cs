@@ -19,10 +19,7 @@ namespace VALNOTRA.AutoBid.Engine
                 IPEndPoint ipe = new IPEndPoint(Dns.GetHostEntry(ConfigurationManager.AppSettings["InternetCheckHost"] ?? "www.baidu.com").AddressList[0], int.Parse(ConfigurationManager.AppSettings["InternetCheckPort"] ?? "80"));
                 socket = new Socket(ipe.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 socket.Connect(ipe);
-                if (socket.Connected)
-                    return true;
-                else
-                    return false;
+                return socket.Connected;
             }
             catch (Exception ex)
             {

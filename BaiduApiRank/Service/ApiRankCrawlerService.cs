@@ -66,14 +66,14 @@ namespace VALNOTRA.BaiduApiRank.Service
                     { "region", request.RegionApiCode },
                     { "keywords", new JArray(request.Keywords) }
                 };
-                string text;
+                string response;
                 using (WebClient client = new WebClient())
                 {
                     client.Encoding = Encoding.UTF8;
                     client.Headers[HttpRequestHeader.ContentType] = "application/json; charset=utf-8";
-                    text = client.UploadString(ConfigurationManager.AppSettings["BaiduApiRankUrl"], body.ToString());
+                    response = client.UploadString(ConfigurationManager.AppSettings["BaiduApiRankUrl"], body.ToString());
                 }
-                JObject json = JObject.Parse(text);
+                JObject json = JObject.Parse(response);
                 result.LeftQuota = (int?)json["quota"] ?? 0;
                 result.Error = (string)json["error"];
                 if (result.Error == null && json["results"] != null)
