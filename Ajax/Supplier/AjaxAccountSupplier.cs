@@ -13,7 +13,7 @@ namespace VALNOTRA.Ajax.Supplier
         public List<AccountTreeEntity> GetAccountTree(AjaxComm.TreeNodeLevel level, long id, bool getSubNode = false)
         {
             List<AccountTreeEntity> TreeList = new List<AccountTreeEntity>();
-            string AtLevel = level == AjaxComm.TreeNodeLevel.Account ? "useracct" : "planinfo";
+            string mtlLevel = level == AjaxComm.TreeNodeLevel.Account ? "useracct" : "planinfo";
 
             try
             {
@@ -21,7 +21,7 @@ namespace VALNOTRA.Ajax.Supplier
                 postData.Add("userid", this.UserId);
                 postData.Add("token", this.UserToken);
                 postData.Add("path", "vega/GET/accounttree/childrennodes");
-                postData.Add("params", string.Format(@"{{""mtlTreeNode"":{{""mtlLevel"":""{0}"",""mtlId"":""{1}""}}}}", AtLevel, id));
+                postData.Add("params", string.Format(@"{{""mtlTreeNode"":{{""mtlLevel"":""{0}"",""mtlId"":""{1}""}}}}", mtlLevel, id));
                 string requestUrl = string.Format("{0}?{1}", this.AjaxRequestBaseUrl, "path=vega/GET/accounttree/childrennodes");
 
                 HttpRequestUtility webUtility = new HttpRequestUtility(this.UserId, this.RequestedCookie);
@@ -42,8 +42,7 @@ namespace VALNOTRA.Ajax.Supplier
                     {
                         if (getSubNode)
                         {
-                            var tempList = GetAccountTree(AjaxComm.TreeNodeLevel.Plan, item.Id);
-                            TreeList.AddRange(tempList);
+                            TreeList.AddRange(GetAccountTree(AjaxComm.TreeNodeLevel.Plan, item.Id));
                         }
                     }
                 }

@@ -52,12 +52,10 @@ namespace VALNOTRA.Ajax.Supplier
                 base.CheckResponseResult(resultJson);
                 JObject jresult = JObject.Parse(resultJson);
                 var keywordDataList = jresult["data"]["listData"].Children().ToList();
-                string keyword;
                 KeywordEntity keywordEntity;
                 foreach (var keywordData in keywordDataList)
                 {
-                    keyword = keywordData.ToString();
-                    keywordEntity = JsonConvert.DeserializeObject<KeywordEntity>(keyword);
+                    keywordEntity = JsonConvert.DeserializeObject<KeywordEntity>(keywordData.ToString());
                     ConvertKeyword(keywordEntity);
                     resultKeywords.Add(keywordEntity);
                 }
@@ -317,7 +315,6 @@ namespace VALNOTRA.Ajax.Supplier
                     var errors = jresult["error"].Children().ToList();
                     string keywordId, errCode, errMessage;
                     long newWordId;
-                    bool isLong;
                     foreach (var error in errors)
                     {
                         if (error is JProperty)
@@ -347,8 +344,7 @@ namespace VALNOTRA.Ajax.Supplier
                             
                                     break;
                             }
-                            isLong = long.TryParse(keywordId, out newWordId);
-                            if (isLong)
+                            if (long.TryParse(keywordId, out newWordId))
                             {
                                 errorList.Add(newWordId, errMessage);
                             }
@@ -448,7 +444,7 @@ namespace VALNOTRA.Ajax.Supplier
 
         private int GetKeywordQualityScore(int? ajaxQualityScore)
         {
-            int realQualityScore = ajaxQualityScore == null ? -1 : ajaxQualityScore.Value;
+            int realQualityScore = ajaxQualityScore ?? -1;
             switch (ajaxQualityScore ?? -1)
             {
                 case 11:

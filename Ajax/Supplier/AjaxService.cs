@@ -49,8 +49,7 @@ namespace VALNOTRA.Ajax.Supplier
 
                 foreach (var plan in planList)
                 {
-                    List<AccountTreeEntity> planTreeList = new List<AccountTreeEntity>();
-                    planTreeList = DoFunctionCall(() =>
+                    List<AccountTreeEntity> planTreeList = DoFunctionCall(() =>
                     {
                         return accountSupplier.GetAccountTree(AjaxComm.TreeNodeLevel.Plan, plan.PlanId);
                     });
@@ -293,10 +292,10 @@ namespace VALNOTRA.Ajax.Supplier
             for (int i = 0, j = 0; i < unitIdList.Count; i = j)
             {
                 j = Math.Min(i + 5000, unitIdList.Count);
-                var tmp = unitIdList.GetRange(i, j - i);
+                var unitIdBatch = unitIdList.GetRange(i, j - i);
                 List<UnitEntity> tempList = DoFunctionCall(() =>
                 {
-                    return ajaxUnitProvider.GetUnitBasicInfo(tmp);
+                    return ajaxUnitProvider.GetUnitBasicInfo(unitIdBatch);
                 });
 
                 if (tempList != null)
@@ -315,11 +314,11 @@ namespace VALNOTRA.Ajax.Supplier
             for (int i = 0, j = 0; i < keywrodIdList.Count; i = j)
             {
                 j = Math.Min(i + 5000, keywrodIdList.Count);
-                var tmp = keywrodIdList.GetRange(i, j - i);
+                var keywordIdBatch = keywrodIdList.GetRange(i, j - i);
 
                 List<KeywordEntity> tempList = DoFunctionCall(() =>
                 {
-                    return ajaxKeywordProvider.GetKeywordBasicInfo(tmp);
+                    return ajaxKeywordProvider.GetKeywordBasicInfo(keywordIdBatch);
                 });
 
                 if (tempList != null)
@@ -369,8 +368,7 @@ namespace VALNOTRA.Ajax.Supplier
             {
                 try
                 {
-                    T result = function();
-                    return result;
+                    return function();
                 }
                 catch (Exception ex)
                 {
@@ -394,8 +392,7 @@ namespace VALNOTRA.Ajax.Supplier
             {
                 try
                 {
-                    T result = function();
-                    return result;
+                    return function();
                 }
                 catch (Exception ex)
                 {

@@ -108,9 +108,9 @@ namespace VALNOTRA.Ajax.Supplier
                         throw new AjaxRequestException("9001", web.Message, web);
                 }
             }
-            catch(Exception exception1)
+            catch(Exception other)
             {
-                throw new AjaxRequestException("9007", exception1.Message, exception1);
+                throw new AjaxRequestException("9007", other.Message, other);
             }
         }
 

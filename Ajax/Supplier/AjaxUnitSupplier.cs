@@ -3,6 +3,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VALNOTRA.Ajax.Supplier.AjaxModel;
+using VALNOTRA.Common;
 
 namespace VALNOTRA.Ajax.Supplier
 {
@@ -97,9 +98,9 @@ namespace VALNOTRA.Ajax.Supplier
         {
             switch (unit.Status)
             {
-                case 0: unit.Status = 31;break;
-                case 1: unit.Status = 32; break;
-                case 11: unit.Status = 33; break;
+                case 0: unit.Status = (int)UnitStatus.Normal;break;
+                case 1: unit.Status = (int)UnitStatus.Paused; break;
+                case 11: unit.Status = (int)UnitStatus.PlanPaused; break;
             }
         }
     }
