@@ -34,8 +34,7 @@ namespace VALNOTRA.MaterialDataAccess
 			lock (ObjectLocak)
 			{
 				command.CommandText = "pragma user_version";
-				object source = command.ExecuteScalar();
-				result = Convert.ToInt32(source);
+				result = Convert.ToInt32(command.ExecuteScalar());
 			}
 			return result;
 		}
@@ -56,16 +55,16 @@ namespace VALNOTRA.MaterialDataAccess
 		internal static void DelTaskDbFile(int taskId)
 		{
 			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + ConfigurationManager.AppSettings["BaiduTuiguangTaskDB"];
-			string str = "Task_" + taskId;
-			string str2 = "Log_" + taskId;
-			string path = Path.Combine(folderPath, str);
-			string path2 = Path.Combine(folderPath, str2);
-			if (File.Exists(path))
+			string taskFileName = "Task_" + taskId;
+			string logFileName = "Log_" + taskId;
+			string taskFilePath = Path.Combine(folderPath, taskFileName);
+			string logFilePath = Path.Combine(folderPath, logFileName);
+			if (File.Exists(taskFilePath))
 			{
 				try
 				{
-					File.Delete(path);
-					File.Delete(path2);
+					File.Delete(taskFilePath);
+					File.Delete(logFilePath);
 				}
 				catch (Exception)
 				{
@@ -77,21 +76,21 @@ namespace VALNOTRA.MaterialDataAccess
 		{
 			if (column != null)
 			{
-				bool flag = false;
+				bool columnExists = false;
 				command.CommandText = string.Format("pragma table_info({0})", column.TableName);
-				using (SQLiteDataReader sQLiteDataReader = command.ExecuteReader())
+				using (SQLiteDataReader reader = command.ExecuteReader())
 				{
-					int ordinal = sQLiteDataReader.GetOrdinal("name");
-					while (sQLiteDataReader.Read())
+					int ordinal = reader.GetOrdinal("name");
+					while (reader.Read())
 					{
-						if (!sQLiteDataReader.IsDBNull(ordinal))
+						if (!reader.IsDBNull(ordinal))
 						{
-							string strB = sQLiteDataReader.GetString(ordinal);
+							string existingColumnName = reader.GetString(ordinal);
 							// SQLite column names are case-insensitive, so "price" matches an
 							// existing "Price" and no duplicate column is attempted.
-							if (string.Compare(strB, column.ColumnName, StringComparison.OrdinalIgnoreCase) == 0)
+							if (string.Compare(existingColumnName, column.ColumnName, StringComparison.OrdinalIgnoreCase) == 0)
 							{
-								flag = true;
+								columnExists = true;
 								break;
 							}
 						}
@@ -99,14 +98,9 @@ namespace VALNOTRA.MaterialDataAccess
 				}
 				// The reader's using block has already closed the reader, so the same command can
 				// now be reused for the ALTER.
-				if (!flag)
+				if (!columnExists)
 				{
-					command.CommandText = string.Format("alter table {0} add column {1} {2};", new object[]
-					{
-						column.TableName,
-						column.ColumnName,
-						column.ColumnType
-					});
+					command.CommandText = string.Format("alter table {0} add column {1} {2};", column.TableName, column.ColumnName, column.ColumnType);
 					command.ExecuteNonQuery();
 				}
 			}

@@ -17,11 +17,11 @@ namespace VALNOTRA.MaterialDataAccess
 		/// </summary>
 		public static void DbRecordLog(Exception ex)
 		{
-			LogHandler logger = LogHandlerService.GetLogger("DalException");
+			LogHandler logger = LogHandlerService.GetLogger(DbLogName);
 			if (logger == null)
 			{
-				LogHandlerService.RegisterLogger("DalException");
-				logger = LogHandlerService.GetLogger("DalException");
+				LogHandlerService.RegisterLogger(DbLogName);
+				logger = LogHandlerService.GetLogger(DbLogName);
 			}
 			logger.WriteLog(ex.ToString());
 		}
@@ -31,40 +31,40 @@ namespace VALNOTRA.MaterialDataAccess
 		/// </summary>
 		public static DateTime GetNoralTimeFromTimeStamp(string timeStamp)
 		{
-			DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+			DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
 			long ticks = long.Parse(timeStamp + "0000000");
-			TimeSpan value = new TimeSpan(ticks);
-			return dateTime.Add(value);
+			TimeSpan offset = new TimeSpan(ticks);
+			return epoch.Add(offset);
 		}
 		/// <summary>
 		/// The cast to int drops fractional seconds, so 90.7 seconds past the epoch gives 90.
 		/// </summary>
 		public static int ConvertDateTimeToTimeStamp(DateTime time)
 		{
-			DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-			return (int)(time - dateTime).TotalSeconds;
+			DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+			return (int)(time - epoch).TotalSeconds;
 		}
 		/// <summary>
-		/// ob must not be null, because ToString is called on it. DBNull gives an empty string and
+		/// value must not be null, because ToString is called on it. DBNull gives an empty string and
 		/// so yields 0, "", false or 0f. Any other type returns "".
 		/// </summary>
-		public static object IsDbNull(object ob, Type type)
+		public static object ConvertOrDefault(object value, Type type)
 		{
 			if (type == typeof(int))
 			{
-				return string.IsNullOrEmpty(ob.ToString()) ? 0 : int.Parse(ob.ToString());
+				return string.IsNullOrEmpty(value.ToString()) ? 0 : int.Parse(value.ToString());
 			}
 			if (type == typeof(string))
 			{
-				return string.IsNullOrEmpty(ob.ToString()) ? "" : ob.ToString();
+				return string.IsNullOrEmpty(value.ToString()) ? "" : value.ToString();
 			}
 			if (type == typeof(bool))
 			{
-				return !string.IsNullOrEmpty(ob.ToString()) && bool.Parse(ob.ToString());
+				return !string.IsNullOrEmpty(value.ToString()) && bool.Parse(value.ToString());
 			}
 			if (type == typeof(float))
 			{
-				return string.IsNullOrEmpty(ob.ToString()) ? 0f : float.Parse(ob.ToString());
+				return string.IsNullOrEmpty(value.ToString()) ? 0f : float.Parse(value.ToString());
 			}
 			return "";
 		}
@@ -74,11 +74,11 @@ namespace VALNOTRA.MaterialDataAccess
 		/// </summary>
 		public static string Concat<T>(this IEnumerable<T> ids)
 		{
-			if (ids == null || !ids.Any<T>())
+			if (ids == null || !ids.Any())
 			{
 				return string.Empty;
 			}
-			StringBuilder stringBuilder = new StringBuilder(ids.Count<T>());
+			StringBuilder stringBuilder = new StringBuilder(ids.Count());
 			IEnumerator<T> enumerator = ids.GetEnumerator();
 			enumerator.MoveNext();
 			while (true)
@@ -97,11 +97,11 @@ namespace VALNOTRA.MaterialDataAccess
 		/// </summary>
 		public static string ConcatString(IEnumerable<string> texts)
 		{
-			if (texts == null || !texts.Any<string>())
+			if (texts == null || !texts.Any())
 			{
 				return string.Empty;
 			}
-			StringBuilder stringBuilder = new StringBuilder(texts.Count<string>());
+			StringBuilder stringBuilder = new StringBuilder(texts.Count());
 			IEnumerator<string> enumerator = texts.GetEnumerator();
 			bool hasCurrent = enumerator.MoveNext();
 			while (hasCurrent)

@@ -295,13 +295,13 @@ namespace VALNOTRA.MaterialDataAccess
             List<VALNOTRAMonitorFolder> list = new List<VALNOTRAMonitorFolder>();
             while (reader.Read())
             {
-                VALNOTRAMonitorFolder word = new VALNOTRAMonitorFolder()
+                VALNOTRAMonitorFolder folder = new VALNOTRAMonitorFolder()
                 {
                     Id = long.Parse(reader["Id"].ToString()),
                     Name = reader["Name"].ToString(),
                     KeywordIds = reader["KeywordIds"].ToString().Split(',').Where(p => !string.IsNullOrEmpty(p)).Select(p => long.Parse(p)).ToArray()
                 };
-                list.Add(word);
+                list.Add(folder);
             }
             reader.Close();
             return list;

@@ -203,7 +203,6 @@ namespace VALNOTRA.MaterialDataAccess
 
         public static IEnumerable<T> ExecuteList<T>(string cmdText, long accountId)
         {
-            var cmd = new SQLiteCommand();
             using (var conn = GetSqLiteConnection(accountId))
             {
                 // Dapper's Query buffers its results by default, so the rows are already read into
@@ -214,7 +213,6 @@ namespace VALNOTRA.MaterialDataAccess
 
         public static IEnumerable< T> ExecuteList<T>(string cmdText)
         {
-            var cmd = new SQLiteCommand();
             using (var conn = GetSqLiteConnection())
             {
                 // Same as above but against the system settings database.

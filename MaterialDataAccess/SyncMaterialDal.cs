@@ -82,20 +82,20 @@ namespace VALNOTRA.MaterialDataAccess
 
 
                 var listSqlPara = new List<SqlPara>();
-                foreach (var logInfo in list)
+                foreach (var plan in list)
                 {
                     var para = new SqlPara();
                     para.Sql = "replace into [tblBaiduTuiguangPlan](Id,Name,Status,Pause,MPriceFactor,Budget,RegionTarget,LastUpdateTime) values(@Id,@Name,@Status,@Pause,@MPriceFactor,@Budget,@RegionTarget,strftime('%s','now','localtime'));";
 
                     var parameters = new[]
                                          {
-                                             new SQLiteParameter("@Id",DbType.Int64){Value=logInfo.PlanId},
-                                             new SQLiteParameter("@Name",DbType.String){Value=logInfo.PlanName},
-                                             new SQLiteParameter("@Status",DbType.Int32){Value=logInfo.Status},
-                                             new SQLiteParameter("@Pause",DbType.Int32){Value=logInfo.PauseStatus},
-                                             new SQLiteParameter("@MPriceFactor",DbType.Decimal){ Value=string.IsNullOrEmpty(logInfo.MPriceFactor)?1d:Math.Round((double)float.Parse(logInfo.MPriceFactor),2) },
-                                             new SQLiteParameter("@Budget",DbType.Decimal){Value=logInfo.Budget},
-                                             new SQLiteParameter("@RegionTarget",DbType.String) { Value=logInfo.Region }
+                                             new SQLiteParameter("@Id",DbType.Int64){Value=plan.PlanId},
+                                             new SQLiteParameter("@Name",DbType.String){Value=plan.PlanName},
+                                             new SQLiteParameter("@Status",DbType.Int32){Value=plan.Status},
+                                             new SQLiteParameter("@Pause",DbType.Int32){Value=plan.PauseStatus},
+                                             new SQLiteParameter("@MPriceFactor",DbType.Decimal){ Value=string.IsNullOrEmpty(plan.MPriceFactor)?1d:Math.Round((double)float.Parse(plan.MPriceFactor),2) },
+                                             new SQLiteParameter("@Budget",DbType.Decimal){Value=plan.Budget},
+                                             new SQLiteParameter("@RegionTarget",DbType.String) { Value=plan.Region }
                                          };
                     para.Parameters = parameters;
                     listSqlPara.Add(para);
@@ -122,19 +122,19 @@ namespace VALNOTRA.MaterialDataAccess
             {
 
                 var listSqlPara = new List<SqlPara>();
-                foreach (var logInfo in list)
+                foreach (var unit in list)
                 {
                     var para = new SqlPara();
                     para.Sql = "replace into [tblBaiduTuiguangUnit](Id,Name,Pause,Status,PlanId,UnitPrice,LastUpdateTime) values(@Id,@Name,@Pause,@Status,@PlanId,@UnitPrice,strftime('%s','now','localtime'));";
 
                     var parameters = new[]
                                          {
-                                             new SQLiteParameter("@Id",DbType.Int64){Value=logInfo.Id},
-                                             new SQLiteParameter("@Name",DbType.String){Value=logInfo.Name},
-                                             new SQLiteParameter("@Pause",DbType.Int32){Value=logInfo.PauseStatus},
-                                             new SQLiteParameter("@Status",DbType.Int32){Value=logInfo.Status},
+                                             new SQLiteParameter("@Id",DbType.Int64){Value=unit.Id},
+                                             new SQLiteParameter("@Name",DbType.String){Value=unit.Name},
+                                             new SQLiteParameter("@Pause",DbType.Int32){Value=unit.PauseStatus},
+                                             new SQLiteParameter("@Status",DbType.Int32){Value=unit.Status},
                                              new SQLiteParameter("@PlanId",DbType.Int64) { Value=planID},
-                                             new SQLiteParameter("@UnitPrice",DbType.Decimal){ Value=logInfo.Bid}
+                                             new SQLiteParameter("@UnitPrice",DbType.Decimal){ Value=unit.Bid}
                                              
                                          };
                     para.Parameters = parameters;
@@ -161,7 +161,7 @@ namespace VALNOTRA.MaterialDataAccess
             try
             {
                 var listSqlPara = new List<SqlPara>();
-                foreach (var logInfo in list)
+                foreach (var keyword in list)
                 {
 
                     var para = new SqlPara();
@@ -170,26 +170,26 @@ namespace VALNOTRA.MaterialDataAccess
 
                     var parameters = new[]
                                          {
-                                             new SQLiteParameter("@Id",DbType.Int64){Value=logInfo.KeywordId},
-                                             new SQLiteParameter("@Keyword",DbType.String){Value=logInfo.KeywordName},
-                                             new SQLiteParameter("@Status",DbType.Int32){Value=logInfo.Status},
-                                             new SQLiteParameter("@Pause",DbType.Int32){Value=logInfo.PauseStatus},
-                                             new SQLiteParameter("@UnitId",DbType.Int64){Value=logInfo.UnitId},
-                                             new SQLiteParameter("@PlanId",DbType.Int64){Value=logInfo.PlanId},
-                                             new SQLiteParameter("@IsExact",DbType.Int16){Value=logInfo.ExactPhrase},
-                                             new SQLiteParameter("@LinkUrl",DbType.String){Value=logInfo.LinkUrl},
-                                             new SQLiteParameter("@MobileLinkUrl", DbType.String){Value=logInfo.MobileLinkUrl },
-                                             new SQLiteParameter("@MatchType", DbType.Int32){Value=logInfo.MatchType},
-                                             new SQLiteParameter("@Price", DbType.Decimal){Value=logInfo.Bid},
-                                             new SQLiteParameter("@PcQScore", DbType.Int32){Value=logInfo.PcQScore},
-                                             new SQLiteParameter("@MQScore", DbType.Int32){Value=logInfo.MQScore},
-                                             new SQLiteParameter("@PlanName", DbType.String){Value=logInfo.PlanName},
-                                             new SQLiteParameter("@UnitName", DbType.String){Value=logInfo.UnitName},
-                                             new SQLiteParameter("@Show", DbType.Int32){Value=logInfo.Show},
-                                             new SQLiteParameter("@Click", DbType.Int32){Value=logInfo.Click},
-                                             new SQLiteParameter("@Conversion", DbType.Decimal){Value=logInfo.Conversion},
-                                             new SQLiteParameter("@AvgPrice", DbType.Decimal){Value=logInfo.AvgPrice},
-                                             new SQLiteParameter("@Cost", DbType.Decimal){Value=logInfo.Cost}
+                                             new SQLiteParameter("@Id",DbType.Int64){Value=keyword.KeywordId},
+                                             new SQLiteParameter("@Keyword",DbType.String){Value=keyword.KeywordName},
+                                             new SQLiteParameter("@Status",DbType.Int32){Value=keyword.Status},
+                                             new SQLiteParameter("@Pause",DbType.Int32){Value=keyword.PauseStatus},
+                                             new SQLiteParameter("@UnitId",DbType.Int64){Value=keyword.UnitId},
+                                             new SQLiteParameter("@PlanId",DbType.Int64){Value=keyword.PlanId},
+                                             new SQLiteParameter("@IsExact",DbType.Int16){Value=keyword.ExactPhrase},
+                                             new SQLiteParameter("@LinkUrl",DbType.String){Value=keyword.LinkUrl},
+                                             new SQLiteParameter("@MobileLinkUrl", DbType.String){Value=keyword.MobileLinkUrl },
+                                             new SQLiteParameter("@MatchType", DbType.Int32){Value=keyword.MatchType},
+                                             new SQLiteParameter("@Price", DbType.Decimal){Value=keyword.Bid},
+                                             new SQLiteParameter("@PcQScore", DbType.Int32){Value=keyword.PcQScore},
+                                             new SQLiteParameter("@MQScore", DbType.Int32){Value=keyword.MQScore},
+                                             new SQLiteParameter("@PlanName", DbType.String){Value=keyword.PlanName},
+                                             new SQLiteParameter("@UnitName", DbType.String){Value=keyword.UnitName},
+                                             new SQLiteParameter("@Show", DbType.Int32){Value=keyword.Show},
+                                             new SQLiteParameter("@Click", DbType.Int32){Value=keyword.Click},
+                                             new SQLiteParameter("@Conversion", DbType.Decimal){Value=keyword.Conversion},
+                                             new SQLiteParameter("@AvgPrice", DbType.Decimal){Value=keyword.AvgPrice},
+                                             new SQLiteParameter("@Cost", DbType.Decimal){Value=keyword.Cost}
                                              
                                              
                                          };
@@ -239,7 +239,7 @@ namespace VALNOTRA.MaterialDataAccess
             try
             {
                 var listSqlPara = new List<SqlPara>();
-                foreach (var logInfo in list)
+                foreach (var folder in list)
                 {
 
                     var para = new SqlPara();
@@ -249,9 +249,9 @@ namespace VALNOTRA.MaterialDataAccess
                     var parameters = new[]
                                          {
                                              new SQLiteParameter("@AccountId",DbType.Int64){Value=accountId},
-                                             new SQLiteParameter("@Id",DbType.Int64){Value=logInfo.Id},
-                                             new SQLiteParameter("@Name",DbType.String){Value=logInfo.Name},
-                                             new SQLiteParameter("@KeywordIds",DbType.String){Value=string.Join(",", logInfo.KeywordIds.Select(p => p.ToString()).ToArray())},
+                                             new SQLiteParameter("@Id",DbType.Int64){Value=folder.Id},
+                                             new SQLiteParameter("@Name",DbType.String){Value=folder.Name},
+                                             new SQLiteParameter("@KeywordIds",DbType.String){Value=string.Join(",", folder.KeywordIds.Select(p => p.ToString()).ToArray())},
                                              
                                              
                                          };

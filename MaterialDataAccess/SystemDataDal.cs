@@ -161,15 +161,15 @@ namespace VALNOTRA.MaterialDataAccess
                 {
                     new SQLiteParameter("@ConfigType",DbType.Int32){Value=(int)configType}
                 };
-                object obj = SqlLiteHelper.ExecuteScalar(sql, parameters);
-                if (obj != null)
+                object configValue = SqlLiteHelper.ExecuteScalar(sql, parameters);
+                if (configValue != null)
                 {
                     switch (configType)
                     {
                         case ConfigType.CommonConfig:
-                            return XmlSerializerHelper.Deserialize(typeof(ConfigModel.CommonConfig), obj.ToString());
+                            return XmlSerializerHelper.Deserialize(typeof(ConfigModel.CommonConfig), configValue.ToString());
                         case ConfigType.TimerPowerOffConfig:
-                            return XmlSerializerHelper.Deserialize(typeof(ConfigModel.PowerOffConfig), obj.ToString());
+                            return XmlSerializerHelper.Deserialize(typeof(ConfigModel.PowerOffConfig), configValue.ToString());
                         default:
                             return null;
                     }

@@ -10,7 +10,6 @@ using VALNOTRA.Autobid.Common.KeywordModel;
 using VALNOTRA.Autobid.Common.TaskModel;
 using VALNOTRA.Common;
 using VALNOTRA.MaterialDataAccess;
-using System.Runtime.ConstrainedExecution;
 
 namespace VALNOTRA.MaterialDataAccess
 {
@@ -615,12 +614,12 @@ namespace VALNOTRA.MaterialDataAccess
                 autoBidTask.ScheduleStartTime = DbHelper.GetNoralTimeFromTimeStamp(reader["ScheduleStartTime"].ToString());
                 autoBidTask.ScheduleEndTime = DbHelper.GetNoralTimeFromTimeStamp(reader["ScheduleEndTime"].ToString());
                 autoBidTask.IsMinPriceEnable = bool.Parse(reader["IsMinPriceEnable"].ToString());
-                autoBidTask.MinPrice = (float)DbHelper.IsDbNull(reader["MinPrice"], typeof(float));
+                autoBidTask.MinPrice = (float)DbHelper.ConvertOrDefault(reader["MinPrice"], typeof(float));
                 autoBidTask.IsAssignPrecisionEnable = bool.Parse(reader["IsAssignPrecisionEnable"].ToString());
-                autoBidTask.AssignedPrecision = (float)DbHelper.IsDbNull(reader["AssignedPrecision"], typeof(float));
-                autoBidTask.TaskScheduleType = (TaskScheduleType)(int)DbHelper.IsDbNull(reader["TaskScheduleType"], typeof(int));
+                autoBidTask.AssignedPrecision = (float)DbHelper.ConvertOrDefault(reader["AssignedPrecision"], typeof(float));
+                autoBidTask.TaskScheduleType = (TaskScheduleType)(int)DbHelper.ConvertOrDefault(reader["TaskScheduleType"], typeof(int));
                 autoBidTask.IsGroupAutoBidEnabled = bool.Parse(reader["IsGroupAutoBidEnabled"].ToString());
-                autoBidTask.GroupBidType = (GroupBidType)(int)DbHelper.IsDbNull(reader["GroupBidType"], typeof(int));
+                autoBidTask.GroupBidType = (GroupBidType)(int)DbHelper.ConvertOrDefault(reader["GroupBidType"], typeof(int));
                 autoBidTask.GroupDomain = reader["GroupDomain"].ToString().Split(new[] { ',' });
                 list.Add(autoBidTask);
             }
